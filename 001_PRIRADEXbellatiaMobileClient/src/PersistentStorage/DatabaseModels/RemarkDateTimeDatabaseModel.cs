@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace PRIRADEX.bellatia.MobileClient.PersistentStorage.DatabaseModels
+{
+  [Table("RemarkDateTimes")]
+  public class RemarkDateTimeDatabaseModel : RemarkDateTimeBaseDatabaseModel
+  {
+  }
+}

@@ -1,0 +1,19 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+
+namespace PRIRADEX.bellatia.MobileClient.Styles
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    [XamlFilePath("Styles/AppShellStyles.xaml")]
+
+    public partial class AppShellStyles : ResourceDictionary
+    {
+        public AppShellStyles()
+        {
+            // FlyoutItemStyle's state names must stay "Normal" and "Selected", which the visual
+            // state manager switches between.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace PRIRADEX.bellatia.MobileClient.Styles
+{
+    [XamlFilePath("Styles/FontStyles.xaml")]
+    public partial class FontStyles : ResourceDictionary
+    {
+        /// <summary>
+        /// Code-behind for FontStyles.xaml; keys resolve per platform through OnPlatform when
+        /// loaded.
+        /// </summary>
+        public FontStyles()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System.ComponentModel;
+using Android.Content;
+using Android.Content.Res;
+using Android.Graphics;
+using Android.OS;
+using PRIRADEX.bellatia.MobileClient.Controls;
+using PRIRADEX.bellatia.MobileClient.Droid.Service.CustomRenderer;
+using Xamarin.Forms.Platform.Android;
+
+namespace PRIRADEX.bellatia.MobileClient.Droid.Service.CustomRenderer
+{
+    public class ExtendedPickerRenderer : PickerRenderer
+    {
+        public ExtendedPickerRenderer(Context context) : base(context)
+        {
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+
+            var view = (ExtendedPicker)Element;
+
+            if ((int)Build.VERSION.SdkInt >= 21)
+            {
+                Control.BackgroundTintList = ColorStateList.ValueOf(view.AccentColor.ToAndroid());
+                return;
+            }
+
+            Control.Background.SetColorFilter(view.AccentColor.ToAndroid(), PorterDuff.Mode.SrcAtop);
+        }
+    }
+}

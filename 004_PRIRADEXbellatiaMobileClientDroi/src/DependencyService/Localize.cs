@@ -1,0 +1,31 @@
+using System.Globalization;
+using PRIRADEX.bellatia.MobileClient.DependencyServices.Interfaces;
+using Java.Util;
+
+namespace PRIRADEX.bellatia.MobileClient.Droid.Service.DependencyService
+{
+    public class Localize : ILocalize
+    {
+        public CultureInfo GetCurrentCultureInfo()
+        {
+            var androidLocale = Locale.Default;
+            var netLanguage = androidLocale.ToString().Replace("_", "-");
+
+            try
+            {
+                return new CultureInfo(netLanguage);
+            }
+            catch
+            {
+                try
+                {
+                    return new CultureInfo(androidLocale.Language);
+                }
+                catch
+                {
+                    return new CultureInfo(Constants.LanguageDefaultIsoCode);
+                }
+            }
+        }
+    }
+}
