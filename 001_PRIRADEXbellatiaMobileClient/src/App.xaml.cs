@@ -19,6 +19,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 #pragma warning disable CS8773 // Feature ist in C# 8.0 und höher für Erstversion implizit
 namespace PRIRADEX.bellatia.MobileClient
 {
@@ -78,14 +79,14 @@ namespace PRIRADEX.bellatia.MobileClient
 
             if (!string.IsNullOrWhiteSpace(applicationLanguage))
             {
-                Resources.Culture = applicationLanguage.CheckCulture();
+                MobileClient.Properties.Resources.Culture = applicationLanguage.CheckCulture();
             }
             else
             {
                 // On first start the device language is stored as a two letter ISO code, for
                 // example "de" for a German culture, so later starts reuse it.
                 DatabaseFactory.CurrentDatabase().ApplicationSettings.ApplicationLanguage = currentCultureInfo.TwoLetterISOLanguageName;
-                Resources.Culture = currentCultureInfo;
+                MobileClient.Properties.Resources.Culture = currentCultureInfo;
             }
 
             //-----------------------------------------------------------
@@ -116,7 +117,7 @@ namespace PRIRADEX.bellatia.MobileClient
             {
                 // On iOS, push registration is skipped here.
                 if (!DeviceFactory.IsIos)
-                    await PushNotificationsManager.Register();
+                    await PushNotificationsManager.Register(false);
 
                 // Categories are loaded before remarks so that loaded remarks can be assigned to
                 // known categories.
@@ -128,7 +129,7 @@ namespace PRIRADEX.bellatia.MobileClient
                 //---------------------------------------------------------------
                 // Load remarks for all registered devices
                 //---------------------------------------------------------------
-                await RemarksManager.LoadRemarks(showResult: true, saveConnection: false);
+                await RemarksManager.LoadRemarks();
                 //---------------------------------------------------------------
                 // Update registrations stored with an outdated app version
                 //---------------------------------------------------------------

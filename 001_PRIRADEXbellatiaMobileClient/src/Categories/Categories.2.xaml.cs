@@ -4,7 +4,7 @@ namespace PRIRADEX.bellatia.MobileClient.Categories
     using Converter;
     using Extensions.Markup;
     using LoadingIndicator;
-    using Models;
+    using MobileClient.Models;
     using NoEntryAvailable;
     using static Newtonsoft.Json.JsonConvert;
     using Xamarin.Forms;
@@ -15,11 +15,6 @@ namespace PRIRADEX.bellatia.MobileClient.Categories
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Categories : ContentPage
     {
-        public Categories()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Registrations and categories share row 1; each list hides itself when its own count is
         /// zero.
@@ -62,7 +57,7 @@ namespace PRIRADEX.bellatia.MobileClient.Categories
             registrationListView.ItemTapped += LsvRegistration_OnItemTapped;
             registrationListView.SetBinding(ListView.ItemsSourceProperty, new Binding("ViewModel.Registrations"));
             registrationListView.SeparatorVisibility = SeparatorVisibility.None;
-            registrationListView.ItemTemplate        = new DataTemplate(CreateRegistrationTemplate);
+            registrationListView.ItemTemplate        = new DataTemplate(CreateRegistrationCell);
             contentGrid.Children.Add(registrationListView);
 
             var categoryListView = new ListView(ListViewCachingStrategy.RecycleElement)
@@ -75,7 +70,7 @@ namespace PRIRADEX.bellatia.MobileClient.Categories
             categoryListView.ItemTapped += ListView_OnItemTapped;
             categoryListView.SetBinding(ListView.ItemsSourceProperty, new Binding("ViewModel.Categories"));
             categoryListView.SeparatorVisibility = SeparatorVisibility.None;
-            categoryListView.ItemTemplate        = new DataTemplate(CreateCategoryTemplate);
+            categoryListView.ItemTemplate        = new DataTemplate(LoadCategoryCell);
             contentGrid.Children.Add(categoryListView);
 
             var noEntryAvailable = new NoEntryAvailable();
@@ -126,49 +121,6 @@ namespace PRIRADEX.bellatia.MobileClient.Categories
         private static BindingBase Translate(string key)
         {
             return ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = key }).ProvideValue(null);
-        }
-
-        private void LsvRegistration_OnItemTapped(object sender, ItemTappedEventArgs e)
-        {
-            // Clearing SelectedItem right away lets the same row be tapped again; otherwise a
-            // repeated tap on a selected row raises no new selection.
-            if (sender is ListView selectedListView && e.Item is Models.Registration selectedRegistration)
-            {
-                selectedListView.SelectedItem = null;
-
-                var currentPageUrl       = Constants.Page_Url_Categories;
-                var currentPageParameter = Constants.Url_Parameter_Registration_Uuid;
-
-                // The registration travels as a JSON string in the route parameter.
-                var routingState = new RoutingState(currentPageUrl, currentPageParameter, SerializeObject(selectedRegistration));
-                ViewModelLocator.CategoriesViewModel?.NotifyRoutingState(routingState);
-            }
-        }
-
-        private void ListView_OnItemTapped(object sender, ItemTappedEventArgs e)
-        {
-            if (sender is ListView selectedListView && e.Item is Category selectedCategory)
-            {
-                selectedListView.SelectedItem = null;
-
-                // While offline, a category tap only shows the offline notice and starts the
-                // colour animation; no navigation is requested.
-                if (ApplicationState.IsOffline)
-                {
-                    // The message route is sent before the animation route, so the animation
-                    // applies to a notice already shown.
-                    ViewModelLocator.CategoriesViewModel?.NotifyRoutingState(new RoutingState(string.Concat(Constants.Router_Prefix              , nameof(CnpMessage.Informing)      , Constants.Text_Brush, Localization.Resources.Device_Offline))         );
-                    ViewModelLocator.CategoriesViewModel?.NotifyRoutingState(new RoutingState(string.Concat(Constants.Router_Prefix              , nameof(CnpMessage.ColorAnimation) , Constants.Text_Brush, Constants.Animation.Color.ToString()))        );
-                }
-                else
-                {
-                    var currentPageUrl       = Constants.Page_Url_Categories;
-                    var currentPageParameter = Constants.Url_Parameter_Category_Uuid;
-
-                    var routingState = new RoutingState(currentPageUrl, currentPageParameter, SerializeObject(selectedCategory));
-                    ViewModelLocator.CategoriesViewModel?.NotifyRoutingState(routingState);
-                }
-            }
         }
     }
 }

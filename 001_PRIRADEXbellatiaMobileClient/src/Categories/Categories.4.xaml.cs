@@ -8,15 +8,8 @@ using PRIRADEX.bellatia.MobileClient.Registration.Enums;
 
 namespace PRIRADEX.bellatia.MobileClient.Categories
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
-	[XamlFilePath("Categories/Categories.xaml")]
 	public partial class Categories : ContentPage
 	{        
-		public Categories()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Builds one list row template; bindings resolve against the row's BindingContext.
 		/// </summary>
@@ -185,15 +178,6 @@ namespace PRIRADEX.bellatia.MobileClient.Categories
 				return value;
 
 			return null;
-		}
-
-		/// <summary>
-		/// Calls the markup extension directly with a null service provider so the same localized
-		/// binding can be used from code as in XAML.
-		/// </summary>
-		private static BindingBase Translate(string key)
-		{
-			return ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = key }).ProvideValue(null);
 		}
 
 		private static ImageSource EmbeddedSvg(string fileName)

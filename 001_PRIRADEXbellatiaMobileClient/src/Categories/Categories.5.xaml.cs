@@ -3,11 +3,8 @@ using FFImageLoading.Svg.Forms;
 
 using PRIRADEX.bellatia.MobileClient.Categories.Converter;
 using PRIRADEX.bellatia.MobileClient.LoadingIndicator;
-using PRIRADEX.bellatia.MobileClient.Localization;
 using PRIRADEX.bellatia.MobileClient.Models;
-using PRIRADEX.bellatia.MobileClient.Models.Users;
 using PRIRADEX.bellatia.MobileClient.NoEntryAvailable;
-using PRIRADEX.bellatia.MobileClient.Service.Enums;
 using PRIRADEX.bellatia.MobileClient.Styles;
 
 
@@ -17,16 +14,10 @@ using Xamarin.Forms.Xaml;
 
 namespace PRIRADEX.bellatia.MobileClient.Categories
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Categories : ContentPage
     {
         #region -----Private Property-----
         #endregion
-
-        public Categories()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Looks in the page's own resources first and falls back to the application dictionary. A

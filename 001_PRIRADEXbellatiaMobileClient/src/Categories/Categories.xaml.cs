@@ -63,7 +63,7 @@ namespace PRIRADEX.bellatia.MobileClient.Categories
 
             ViewModel = new ViewModel
             {
-                PageTitle = groupCaption ?? Resources.Categories
+                PageTitle = groupCaption ?? Properties.Resources.Categories
             };
         }
 
@@ -407,9 +407,9 @@ namespace PRIRADEX.bellatia.MobileClient.Categories
             // listed and cannot be re-selected from this page.
             if (category.IsHidden && !shouldBeSubscribed)
             {
-                if (!await DisplayAlert(Resources.Settings_Info,
-                    string.Format(Resources.UnsubscribeHiddenCategoryWarning, Environment.NewLine),
-                    Resources.Yes, Resources.Cancel))
+                if (!await DisplayAlert(Properties.Resources.Settings_Info,
+                    string.Format(Properties.Resources.UnsubscribeHiddenCategoryWarning, Environment.NewLine),
+                    Properties.Resources.Yes, Properties.Resources.Cancel))
                 {
                     return;
                 }

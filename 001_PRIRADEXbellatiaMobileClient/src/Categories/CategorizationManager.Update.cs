@@ -11,10 +11,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using PRIRADEX.bellatia.MobileClient.Notifications;
-using PRIRADEX.bellatia.MobileClient.PersistentStorage.Collections;
 using PRIRADEX.bellatia.MobileClient.Services.Models;
 using Categorization = PRIRADEX.bellatia.MobileClient.PersistentStorage.Models.Categorization;
 using Category = PRIRADEX.bellatia.MobileClient.PersistentStorage.Models.Category;
+using CategoryGroup = PRIRADEX.bellatia.MobileClient.PersistentStorage.Models.CategoryGroup;
 
 namespace PRIRADEX.bellatia.MobileClient.Categories
 {

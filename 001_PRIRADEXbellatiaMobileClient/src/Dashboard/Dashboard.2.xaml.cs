@@ -7,6 +7,8 @@ namespace PRIRADEX.bellatia.MobileClient.Dashboard
 {
     public partial class Dashboard : ContentPage
     {
+        private Dashboard cnpDashboard;
+
         /// <summary>Builds the layout of the view</summary>
         private void InitializeComponent()
         {

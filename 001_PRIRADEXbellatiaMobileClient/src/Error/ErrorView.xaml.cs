@@ -30,7 +30,7 @@ namespace PRIRADEX.bellatia.MobileClient.Error
         
         public ErrorTypes ErrorType { get; set; }
         
-        public ErrorView(ErrorTypes errorTypes, Action closeAction, Guid? registrationId)
+        public ErrorView(ErrorTypes errorTypes, Action closeAction, Guid? registrationId = null)
         {
             this.InitializeComponent();
             this.ErrorType = errorTypes;

@@ -3,7 +3,6 @@ using PRIRADEX.bellatia.MobileClient.PersistentStorage;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using PRIRADEX.bellatia.MobileClient.Managers;
 using Microsoft.AppCenter.Crashes;
 
 namespace PRIRADEX.bellatia.MobileClient.ErrorLogging

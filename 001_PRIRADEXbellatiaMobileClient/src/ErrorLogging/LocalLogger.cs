@@ -4,7 +4,6 @@ using PRIRADEX.bellatia.MobileClient.PersistentStorage;
 using PRIRADEX.bellatia.MobileClient.PersistentStorage.Models;
 using Newtonsoft.Json;
 using System;
-using PRIRADEX.bellatia.MobileClient.Managers;
 
 namespace PRIRADEX.bellatia.MobileClient.ErrorLogging
 {

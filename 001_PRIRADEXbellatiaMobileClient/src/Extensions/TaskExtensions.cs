@@ -7,7 +7,7 @@ namespace PRIRADEX.bellatia.MobileClient.Extensions
         /// <summary>
         /// Only a task that has not been started can be passed, because Start throws otherwise.
         /// </summary>
-        public static void StartAndForget(Task task)
+        public static void StartAndForget(this Task task)
         {
             Task.Run(task.Start);
         }

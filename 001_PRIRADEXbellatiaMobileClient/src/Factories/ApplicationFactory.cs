@@ -11,13 +11,13 @@ namespace PRIRADEX.bellatia.MobileClient.Factories
     /// </summary>
     public static class ApplicationFactory
     {
-        public static Func<Shell> CurrentShell { get; set; } = GetCurrentShell;
+        public static Func<Xamarin.Forms.Shell> CurrentShell { get; set; } = GetCurrentShell;
         public static Func<Application> CurrentApplication { get; set; } = GetCurrentApplication;
 
         #region Get
-        private static Shell GetCurrentShell()
+        private static Xamarin.Forms.Shell GetCurrentShell()
         {
-            return Shell.Current;
+            return Xamarin.Forms.Shell.Current;
         }
 
         private static Application GetCurrentApplication()

@@ -34,6 +34,14 @@ namespace PRIRADEX.bellatia.MobileClient.Factories
             return Constants.SvgEmbeddedResourcePrefix + complete;
         }
 
+        /// <summary>
+        /// An image of the platform's own resources is found by its file name.
+        /// </summary>
+        public static string GetNativeImagePath(string fileName)
+        {
+            return fileName;
+        }
+
         public static ImageSource GetImageSourceFromMaterialFont(string glyph)
         {
             return GetImageSourceFromMaterialFont(glyph, Color.Transparent);

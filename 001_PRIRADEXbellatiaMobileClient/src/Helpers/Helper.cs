@@ -99,7 +99,7 @@ namespace PRIRADEX.bellatia.MobileClient.Helpers
         /// Returns null instead of throwing on malformed Base64; the failure is logged against the
         /// given id, so callers must handle null.
         /// </summary>
-        public static byte[] GetBytesFromBase64(string input, string priradexId)
+        public static byte[] GetBytesFromBase64(this string input, string priradexId)
         {
             try
             {
@@ -117,7 +117,7 @@ namespace PRIRADEX.bellatia.MobileClient.Helpers
         /// Any code the culture constructor rejects (including null) falls back to English after
         /// logging.
         /// </summary>
-        public static CultureInfo CheckCulture(string cultureTwoLetterIsoLanguageName)
+        public static CultureInfo CheckCulture(this string cultureTwoLetterIsoLanguageName)
         {
             try
             {
@@ -137,7 +137,7 @@ namespace PRIRADEX.bellatia.MobileClient.Helpers
         /// such as "pt-BR", maps to English, while "de-AT" passes through unchanged because only
         /// the language part is checked.
         /// </summary>
-        public static CultureInfo CheckCulture(CultureInfo culture)
+        public static CultureInfo CheckCulture(this CultureInfo culture)
         {
             var cultureTwoLetterIsoName = culture.TwoLetterISOLanguageName;
             if (cultureTwoLetterIsoName == "es" || cultureTwoLetterIsoName == "it" || cultureTwoLetterIsoName == "fr" ||
@@ -166,7 +166,7 @@ namespace PRIRADEX.bellatia.MobileClient.Helpers
             return Nullable.Compare(first, second) != 0;
         }
 
-        public static bool AreNullableDateTimeEqual(DateTime? first, DateTime? second)
+        public static bool AreNullableDateTimeEqual(this DateTime? first, DateTime? second)
         {
             return Nullable.Compare(first, second) == 0;
         }

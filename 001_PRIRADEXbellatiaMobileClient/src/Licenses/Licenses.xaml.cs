@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace PRIRADEX.bellatia.MobileClient.Licenses
 {
-	[XamlFilePath("Licenses/Licenses.xaml")]
 	public partial class Licenses : ContentPage
 	{
 		/// <summary>
@@ -134,7 +133,7 @@ namespace PRIRADEX.bellatia.MobileClient.Licenses
 			// silently.
 			if (!await EssentialsFactory.CurrentEssentials().TryOpenUriAsync(licenseModel.Link))
 			{
-				await DisplayAlert(licenseModel.Name, Resources.OpenLinkFailed, Resources.Cancel);
+				await DisplayAlert(licenseModel.Name, Properties.Resources.OpenLinkFailed, Properties.Resources.Cancel);
 			}
 		}
 	}

@@ -25,7 +25,7 @@ namespace PRIRADEX.bellatia.MobileClient.Models
             get { return _isOffline; }
             // Notifies only when the value actually changes, so repeated connectivity events with
             // the same state raise nothing.
-            set { _ = NotifyIf(_isOffline != value, () => { _isOffline = value; }, nameof(IsOffline)); }
+            set { NotifyIf(_isOffline != value, () => { _isOffline = value; }, nameof(IsOffline)); }
         }
 
         /// <summary>

@@ -2,7 +2,7 @@ using System.Windows.Input;
 using PRIRADEX.bellatia.MobileClient.Attributes;
 using PRIRADEX.bellatia.MobileClient.Factories;
 using PRIRADEX.bellatia.MobileClient.Properties;
-using PRIRADEX.bellatia.MobileClient.Shell.Routes;
+using static PRIRADEX.bellatia.MobileClient.Shell.Routes;
 using Xamarin.Forms;
 
 namespace PRIRADEX.bellatia.MobileClient.Models
@@ -29,19 +29,19 @@ namespace PRIRADEX.bellatia.MobileClient.Models
         public bool HasNewCategorization
         {
             get { return _hasNewCategorization; }
-            set { _ = NotifyIf(_hasNewCategorization != value, () => { _hasNewCategorization = value; }, nameof(HasNewCategorization)); }
+            set { NotifyIf(_hasNewCategorization != value, () => { _hasNewCategorization = value; }, nameof(HasNewCategorization)); }
         }
 
         public bool HasUpdatedCategorization
         {
             get { return _hasUpdatedCategorization; }
-            set { _ = NotifyIf(_hasUpdatedCategorization != value, () => { _hasUpdatedCategorization = value; }, nameof(HasUpdatedCategorization)); }
+            set { NotifyIf(_hasUpdatedCategorization != value, () => { _hasUpdatedCategorization = value; }, nameof(HasUpdatedCategorization)); }
         }
 
         public bool HasDeletedCategorization
         {
             get { return _hasDeletedCategorization; }
-            set { _ = NotifyIf(_hasDeletedCategorization != value, () => { _hasDeletedCategorization = value; }, nameof(HasDeletedCategorization)); }
+            set { NotifyIf(_hasDeletedCategorization != value, () => { _hasDeletedCategorization = value; }, nameof(HasDeletedCategorization)); }
         }
 
         /// <summary>

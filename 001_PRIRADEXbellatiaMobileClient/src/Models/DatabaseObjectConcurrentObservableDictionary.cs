@@ -26,6 +26,14 @@ namespace PRIRADEX.bellatia.MobileClient.Models
             await value.SaveToDatabase(!updatedExisting);
         }
 
+        /// <summary>
+        /// Removes without raising ItemRemoved.
+        /// </summary>
+        public async Task<bool> TryRemoveAsync(TKey key)
+        {
+            return await TryRemoveAsync(key, false);
+        }
+
         public async Task<bool> TryRemoveAsync(TKey key, bool raiseRemovedEvent)
         {
             bool isRemoved = TryRemove(key, raiseRemovedEvent, out TValue item);

@@ -4,7 +4,7 @@ using PRIRADEX.bellatia.MobileClient.Attributes;
 using PRIRADEX.bellatia.MobileClient.Extensions;
 using PRIRADEX.bellatia.MobileClient.Factories;
 using PRIRADEX.bellatia.MobileClient.Helpers;
-using PRIRADEX.bellatia.MobileClient.Shell.Routes;
+using static PRIRADEX.bellatia.MobileClient.Shell.Routes;
 
 namespace PRIRADEX.bellatia.MobileClient.Models
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
-using PRIRADEX.bellatia.MobileClient.Categorization;
 using PRIRADEX.bellatia.MobileClient.ErrorLogging;
 using PRIRADEX.bellatia.MobileClient.ErrorLogging.Models;
 using PRIRADEX.bellatia.MobileClient.Models;
@@ -44,9 +43,9 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage {
         public RemarkGroups RemarkGroups { get; private set; }
         public WebServiceSettings WebServiceSettings { get; private set; }
         public RemarksFiles RemarksFiles { get; private set; }
-        public Remarks Remarks { get; private set; }
+        public Models.Remarks Remarks { get; private set; }
         public Categorizations Categorizations { get; private set; }
-        public ErrorLog ErrorLog { get; private set; }
+        public Models.ErrorLog ErrorLog { get; private set; }
         public Models.Notifications Notifications { get; private set; }
 
         public Database(string databasePath) {
@@ -148,7 +147,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage {
                                 connection.Execute(String.Format(
                                     "INSERT INTO {0} ({1}, {2}, {3}, {4}, {5}, {6}, {7}) VALUES (?, ?, ?, ?, '', ?, ?)",
                                     remarkConfirmationTableName, confirmationIdKeyName, confirmationRegistrationIdKeyName, confirmationRemarkIdKeyName2, confirmationFragmentTypeKeyName, confirmationFragmentIdKeyName, confirmationStateKeyName, confirmationTypeKeyName),
-                                    Guid.NewGuid(), remark.RegistrationId, remark.RemarkId, (int)RemarkFragmentType.Title, readingConfirmationState, (int) MobileClient.Models.Remark.Enums.ConfirmationType.Reading
+                                    Guid.NewGuid(), remark.RegistrationId, remark.RemarkId, (int)RemarkFragmentType.Remark, readingConfirmationState, (int) MobileClient.Models.Remark.Enums.ConfirmationType.Read
                                 );
                             }
                             
@@ -227,7 +226,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage {
                                 connection.Execute(String.Format(
                                     "INSERT INTO {0} ({1}, {2}, {3}, {4}, {5}, {6}, {7}) VALUES (?, ?, ?, ?, '', ?, ?)",
                                     remarkConfirmationTableName, confirmationIdKeyName, confirmationRegistrationIdKeyName, confirmationRemarkIdKeyName2, confirmationFragmentTypeKeyName, confirmationFragmentIdKeyName, confirmationStateKeyName, confirmationTypeKeyName),
-                                    Guid.NewGuid(), remark.RegistrationId, remark.RemarkId, (int)RemarkFragmentType.Title, readingConfirmationState, (int) MobileClient.Models.Remark.Enums.ConfirmationType.Reading
+                                    Guid.NewGuid(), remark.RegistrationId, remark.RemarkId, (int)RemarkFragmentType.Remark, readingConfirmationState, (int) MobileClient.Models.Remark.Enums.ConfirmationType.Read
                                 );
                             }
                             
@@ -394,7 +393,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage {
 
             foreach (var remarkGroupRegistrationItem in remarkGroupRegistrations) {
                 // Check if item has been deleted
-                if (remarkGroupRegistrationItem.RegistrationStatus == (int) Registration.Enums.RegistrationStatus.Deleted) {
+                if (remarkGroupRegistrationItem.RegistrationStatus == (int) Registration.Enums.RegistrationStatus.Removed) {
                     // Remove item from database and continue with next item
                     await RemoveAsync(remarkGroupRegistrationItem);
                     continue;
@@ -609,9 +608,9 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage {
                 
                 // First throws if a remark has no receipt time or no modification time row. Both
                 // are therefore required for every stored remark.
-                var receiptDateTime = remarkDateTimes.First(item => item.SourceId == remarkDatabaseModel.RemarkId && item.SourceFragment == (int)RemarkDateTimeSource.ReceiptTime);
+                var receiptDateTime = remarkDateTimes.First(item => item.SourceId == remarkDatabaseModel.RemarkId && item.SourceFragment == (int)RemarkDateTimeSource.StartTime);
                 var receiptDateTimeModel = new RemarkDateTime(receiptDateTime.Id, receiptDateTime.SourceId, (RemarkDateTimeSource)receiptDateTime.SourceFragment, receiptDateTime.UtcValue, (MobileClient.Models.Remark.Enums.TimeLocalization)receiptDateTime.Localization, receiptDateTime.IsVisible);
-                var modificationDateTime = remarkDateTimes.First(item => item.SourceId == remarkDatabaseModel.RemarkId && item.SourceFragment == (int)RemarkDateTimeSource.ModifiedTime);
+                var modificationDateTime = remarkDateTimes.First(item => item.SourceId == remarkDatabaseModel.RemarkId && item.SourceFragment == (int)RemarkDateTimeSource.EndTime);
                 var modificationDateTimeModel = new RemarkDateTime(modificationDateTime.Id, modificationDateTime.SourceId, (RemarkDateTimeSource)modificationDateTime.SourceFragment, modificationDateTime.UtcValue, (MobileClient.Models.Remark.Enums.TimeLocalization)modificationDateTime.Localization, modificationDateTime.IsVisible);
                 StatusUpdate statusUpdateModel = null;
                 var statusUpdateDatabaseModel = statusUpdates.FirstOrDefault(statusUpdateItem => statusUpdateItem.RemarkId == remarkDatabaseModel.RemarkId);
@@ -640,7 +639,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage {
                     else
                         resolveMessageEndTimeModel = new RemarkDateTime(resolveMessageEndTime.Id, resolveMessageEndTime.SourceId, (RemarkDateTimeSource)resolveMessageEndTime.SourceFragment, resolveMessageEndTime.UtcValue, (MobileClient.Models.Remark.Enums.TimeLocalization)resolveMessageEndTime.Localization, resolveMessageEndTime.IsVisible);
                     
-                    resolveMessageModel = new ResolveMessage(resolveMessageDatabaseModel.Id, resolveMessageDatabaseModel.RemarkId, resolveMessageDatabaseModel.ViewedAt, resolveMessageStartTimeModel, resolveMessageEndTimeModel);
+                    resolveMessageModel = new ResolveMessage(resolveMessageDatabaseModel.Id, resolveMessageDatabaseModel.RemarkId, resolveMessageDatabaseModel.ViewedAt, resolveMessageEndTimeModel, resolveMessageStartTimeModel);
                     foreach (var localization in resolveMessageLocalizations.Where(localization => localization.ResolveMessageId == resolveMessageDatabaseModel.Id))
                     {
                         var resolveMessageLocalization = new ResolveMessageLocalization(localization.Id, localization.ResolveMessageId, localization.Culture, localization.Message);
@@ -702,11 +701,11 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage {
                 }
 
                 // History times are keyed by HistoryId, not RemarkId.
-                var receiptDateTime = remarkDateTimes.First(item => item.SourceId == remarkDatabaseModel.HistoryId && item.SourceFragment == (int)RemarkDateTimeSource.ReceiptTime);
+                var receiptDateTime = remarkDateTimes.First(item => item.SourceId == remarkDatabaseModel.HistoryId && item.SourceFragment == (int)RemarkDateTimeSource.StartTime);
                 var receiptDateTimeModel = new RemarkHistoryDateTime(receiptDateTime.Id, receiptDateTime.SourceId, (RemarkDateTimeSource)receiptDateTime.SourceFragment, receiptDateTime.UtcValue, (MobileClient.Models.Remark.Enums.TimeLocalization)receiptDateTime.Localization, receiptDateTime.IsVisible);
                 // The modification time may still be keyed by the original RemarkId, so both ids
                 // are accepted.
-                var modificationDateTime = remarkDateTimes.First(item => (item.SourceId == remarkDatabaseModel.HistoryId || item.SourceId == remarkDatabaseModel.RemarkId) && item.SourceFragment == (int)RemarkDateTimeSource.ModifiedTime);
+                var modificationDateTime = remarkDateTimes.First(item => (item.SourceId == remarkDatabaseModel.HistoryId || item.SourceId == remarkDatabaseModel.RemarkId) && item.SourceFragment == (int)RemarkDateTimeSource.EndTime);
                 var modificationDateTimeModel = new RemarkHistoryDateTime(modificationDateTime.Id, modificationDateTime.SourceId, (RemarkDateTimeSource)modificationDateTime.SourceFragment, modificationDateTime.UtcValue, (MobileClient.Models.Remark.Enums.TimeLocalization)modificationDateTime.Localization, modificationDateTime.IsVisible);
                 // A time found under the RemarkId is moved over to the HistoryId and updated in
                 // place, so later loads find it by HistoryId.
@@ -745,7 +744,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage {
                     else
                         resolveMessageEndTimeModel = new RemarkHistoryDateTime(resolveMessageEndTime.Id, resolveMessageEndTime.SourceId, (RemarkDateTimeSource)resolveMessageEndTime.SourceFragment, resolveMessageEndTime.UtcValue, (MobileClient.Models.Remark.Enums.TimeLocalization)resolveMessageEndTime.Localization, resolveMessageEndTime.IsVisible);
 
-                    historyResolveMessageModel = new HistoryResolveMessage(resolveMessageDatabaseModel.Id, resolveMessageDatabaseModel.HistoryRemarkId, resolveMessageDatabaseModel.ViewedAt, resolveMessageStartTimeModel, resolveMessageEndTimeModel);
+                    historyResolveMessageModel = new HistoryResolveMessage(resolveMessageDatabaseModel.Id, resolveMessageDatabaseModel.HistoryRemarkId, resolveMessageDatabaseModel.ViewedAt, resolveMessageEndTimeModel, resolveMessageStartTimeModel);
                     foreach (var localization in resolveMessageLocalizations.Where(localization => localization.ResolveMessageHistoryId == resolveMessageDatabaseModel.Id))
                     {
                         var resolveMessageLocalization = new HistoryResolveMessageLocalization(localization.Id, localization.ResolveMessageHistoryId, localization.Culture, localization.Message);
@@ -932,7 +931,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage {
 
             var errorLogDatabaseModels = await _database.Table<ErrorLogDatabaseModel>().ToArrayAsync();
 
-            if (ErrorLog == null) ErrorLog = new ErrorLog();
+            if (ErrorLog == null) ErrorLog = new Models.ErrorLog();
             else {
                 ErrorLog.RemoveEventHandler();
                 ErrorLog.Clear();
@@ -1174,7 +1173,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage {
             // A registration is valid only if its row exists and its status is not Deleted.
             return remarkGroupRegistrationDatabaseModel != null &&
                    remarkGroupRegistrationDatabaseModel.RegistrationStatus !=
-                   (int) Registration.Enums.RegistrationStatus.Deleted;
+                   (int) Registration.Enums.RegistrationStatus.Removed;
         }
     }
 }

@@ -86,20 +86,20 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage
                     {
                         // Without a remarks file path there are no stored remarks to convert. Only
                         // the registered name is reset and the step ends early.
-                        if (string.IsNullOrWhiteSpace(EssentialsFactory.CurrentEssentials().GetPreference<string>("pathToRemarksFile", string.Empty)))
+                        if (string.IsNullOrWhiteSpace(EssentialsFactory.CurrentEssentials().GetPreference("pathToRemarksFile", string.Empty)))
                         {
                             EssentialsFactory.CurrentEssentials().SetPreference("LicenseRegisteredName", string.Empty);
                             return;
                         }
 
-                        var remarksJsonString = EssentialsFactory.CurrentEssentials().GetPreference<string>("remarksList", string.Empty);
+                        var remarksJsonString = EssentialsFactory.CurrentEssentials().GetPreference("remarksList", string.Empty);
                         // Runs the same rewrite on both the current remarks list and the history
                         // list, because both share one JSON layout.
                         var replacedRemarksListJsonString = ReplaceRemarkLineBreaks(remarksJsonString);
 
                         EssentialsFactory.CurrentEssentials().SetPreference("remarksList", replacedRemarksListJsonString);
 
-                        var historyJsonString = EssentialsFactory.CurrentEssentials().GetPreference<string>("remarksHistoryList", string.Empty);
+                        var historyJsonString = EssentialsFactory.CurrentEssentials().GetPreference("remarksHistoryList", string.Empty);
                         var replacedRemarksHistoryListJsonString = ReplaceRemarkLineBreaks(historyJsonString);
 
                         EssentialsFactory.CurrentEssentials().SetPreference("remarksHistoryList", replacedRemarksHistoryListJsonString);
@@ -113,7 +113,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage
                         // strings. This step rewrites them as SubscribedCategory objects with
                         // IsForced false, which the 2.0.0 step later reads back as "Id" and
                         // "IsForced".
-                        var selectedCategoriesJsonString = EssentialsFactory.CurrentEssentials().GetPreference<string>("SelectedCategories", string.Empty);
+                        var selectedCategoriesJsonString = EssentialsFactory.CurrentEssentials().GetPreference("SelectedCategories", string.Empty);
                         var selectedCategoryIds =
                             !string.IsNullOrWhiteSpace(selectedCategoriesJsonString) ?
                                 JsonConvert.DeserializeObject<IList<string>>(selectedCategoriesJsonString)
@@ -280,7 +280,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage
 
                             if (EssentialsFactory
                                 .CurrentEssentials()
-                                .GetPreference<bool>(
+                                .GetPreference(
                                     "IsRemarksFileLoadedSuccessfullyAtLeastOnce",
                                     false))
                             {
@@ -341,7 +341,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage
 
                             // First-start devices are taken as shortcut registrations. The switch
                             // and the Intune token check below may override this.
-                            var registrationSource = settingsFlags.HasFlag(ApplicationSettingsFlags.IsFirstStart) ? RegistrationSource.Shortcut : RegistrationSource.ByUser;
+                            var registrationSource = settingsFlags.HasFlag(ApplicationSettingsFlags.IsFirstStart) ? RegistrationSource.Unknown : RegistrationSource.Manual;
                             var registrationMethod = RegistrationMethod.None;
 
                             // An unknown stored registration type number throws and stops the
@@ -456,7 +456,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage
                                 var categoryId = subscribedCategoryJObject.GetValue<string>("Id");
                                 var isForced = subscribedCategoryJObject.GetValue<bool>("IsForced");
 
-                                var categorySubscription = new CategorySubscription(categoryId, registrationId, isForced, isForced ? CategorySubscriptionSource.Remote : CategorySubscriptionSource.Local);
+                                var categorySubscription = new CategorySubscription(categoryId, registrationId, isForced, isForced ? CategorySubscriptionSource.MobileService : CategorySubscriptionSource.Manual);
                                 // Subscriptions are keyed by category id, so duplicate ids end
                                 // with the last entry winning.
                                 await DatabaseFactory.CurrentDatabase().Categorizations.CategorySubscriptions.AddOrUpdateAsync(categorySubscription.CategoryId, categorySubscription);
@@ -623,7 +623,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage
                         var lightColor = EssentialsFactory.CurrentEssentials().GetPreference("pnLightColor", "#ffffffff");
                         // The enum is kept as an int here and cast only when assigned to the
                         // loaded settings.
-                        var pnTagRegistrationService = EssentialsFactory.CurrentEssentials().GetPreference("pnTagRegistrationService", (int)PushNotificationTagRegistrationService.Undefined);
+                        var pnTagRegistrationService = EssentialsFactory.CurrentEssentials().GetPreference("pnTagRegistrationService", (int)PushNotificationTagRegistrationService.None);
                         var nativePushNotificationServiceRegistrationId = EssentialsFactory.CurrentEssentials().GetPreference("NativePushNotificationServiceRegistrationId", string.Empty);
                         var registeredNativeServiceRegistrationId = EssentialsFactory.CurrentEssentials().GetPreference("RegisteredNativeServiceRegistrationId", string.Empty);
 
@@ -835,10 +835,10 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage
         {
             long interim;
             if (DeviceFactory.IsAndroid)
-                interim = EssentialsFactory.CurrentEssentials().GetPreference<long>(key, 0L);
+                interim = EssentialsFactory.CurrentEssentials().GetPreference(key, 0L);
             else
             {
-                var interimAsString = EssentialsFactory.CurrentEssentials().GetPreference<string>(key, string.Empty);
+                var interimAsString = EssentialsFactory.CurrentEssentials().GetPreference(key, string.Empty);
                 // A non-empty value that is not a number makes Convert.ToInt64 throw.
                 interim = string.IsNullOrWhiteSpace(interimAsString) ? 0 : Convert.ToInt64(interimAsString);
             }

@@ -134,7 +134,7 @@ namespace PRIRADEX.bellatia.MobileClient.RemarkDetails
             {
                 _viewModelSetUp = true;
 
-                HistoryRemark currentRemark;
+                Remark currentRemark;
                 if (_isCalledFromHistory)
                 {
                     // Opened from history, the stored entry is shown as it is. Otherwise a fresh

@@ -509,7 +509,7 @@ namespace PRIRADEX.bellatia.MobileClient.Remarks
 
                 // AffectedTimestamp is set only when the category restriction is met, so it is
                 // null for users with no matching subscription.
-                var remarkConfirmation = new RemarkConfirmation(Guid.NewGuid(), registrationId, remarkId, RemarkFragmentType.Remark, null, remarkConfirmationState, remarkConfirmationType, isCategoryRestrictionMet ? (DateTime?) DateTime.UtcNow : null);
+                var remarkConfirmation = new RemarkConfirmation(Guid.NewGuid(), registrationId, remarkId, RemarkFragmentType.Remark, null, remarkConfirmationState, remarkConfirmationType, isCategoryRestrictionMet ? (DateTime?) DateTime.UtcNow : null, null, null);
 
                 await DatabaseFactory.CurrentDatabase().Remarks.Confirmations.AddOrUpdateAsync(remarkConfirmation.Id, remarkConfirmation, false);
             }
@@ -550,7 +550,7 @@ namespace PRIRADEX.bellatia.MobileClient.Remarks
                         statusUpdateConfirmationType = ConfirmationType.None;
                     }
 
-                    var confirmation = new RemarkConfirmation(Guid.NewGuid(), registrationId, remarkId, RemarkFragmentType.StatusUpdate, statusUpdateId, statusUpdateConfirmationState, statusUpdateConfirmationType, isCategoryRestrictionMet ? (DateTime?) DateTime.UtcNow : null);
+                    var confirmation = new RemarkConfirmation(Guid.NewGuid(), registrationId, remarkId, RemarkFragmentType.StatusUpdate, statusUpdateId, statusUpdateConfirmationState, statusUpdateConfirmationType, isCategoryRestrictionMet ? (DateTime?) DateTime.UtcNow : null, null, null);
 
                     await DatabaseFactory.CurrentDatabase().Remarks.Confirmations.AddOrUpdateAsync(confirmation.Id, confirmation, false);
                 }
@@ -594,7 +594,7 @@ namespace PRIRADEX.bellatia.MobileClient.Remarks
                         resolveMessageConfirmationType = ConfirmationType.None;
                     }
 
-                    var confirmation = new RemarkConfirmation(Guid.NewGuid(), registrationId, remarkId, RemarkFragmentType.Resolve, null, resolveMessageConfirmationState, resolveMessageConfirmationType, isCategoryRestrictionMet ? (DateTime?) DateTime.UtcNow : null);
+                    var confirmation = new RemarkConfirmation(Guid.NewGuid(), registrationId, remarkId, RemarkFragmentType.Resolve, null, resolveMessageConfirmationState, resolveMessageConfirmationType, isCategoryRestrictionMet ? (DateTime?) DateTime.UtcNow : null, null, null);
 
                     await DatabaseFactory.CurrentDatabase().Remarks.Confirmations.AddOrUpdateAsync(confirmation.Id, confirmation, false);
                 }

@@ -104,7 +104,7 @@ namespace PRIRADEX.bellatia.MobileClient.Services
 
                                                                                             // The Fragment object is only sent when the
                                                                                             // confirmation refers to a fragment.
-                                                                                            if (confirmation.FragmentType != RemarkFragmentType.None)
+                                                                                            if (confirmation.FragmentType != RemarkFragmentType.Remark)
                                                                                             {
                                                                                                 remarkConfirmation.Add(new JProperty("Fragment", new JObject(new JProperty("Id", confirmation.FragmentId),
                                                                                                                                                              new JProperty("Type", confirmation.FragmentType.ToString()))));

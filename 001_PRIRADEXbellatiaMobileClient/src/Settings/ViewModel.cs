@@ -1,6 +1,4 @@
-using PRIRADEX.bellatia.Library.Models;
 using PRIRADEX.bellatia.MobileClient.Models;
-using PRIRADEX.bellatia.MobileClient.Resx;
 
 namespace PRIRADEX.bellatia.MobileClient.Settings
 {

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using PRIRADEX.bellatia.MobileClient.DependencyServices;
 using PRIRADEX.bellatia.MobileClient.Extensions;
 using PRIRADEX.bellatia.MobileClient.PersistentStorage;

@@ -109,7 +109,7 @@ namespace PRIRADEX.bellatia.MobileClient.Shell
             RemarkDetailsRoute.RegisterRoute(typeof(RemarkDetails.RemarkDetails));
 
             AppearanceAndLanguageRoute.RegisterRoute(typeof(AppearanceAndLanguage));
-            NotificationsRoute.RegisterRoute(typeof(Notifications));
+            NotificationsRoute.RegisterRoute(typeof(Settings.Notifications.Notifications));
             ExtendedRoute.RegisterRoute(typeof(Extended));
 
             ErrorLogRoute.RegisterRoute(typeof(ErrorLog.ErrorLog));

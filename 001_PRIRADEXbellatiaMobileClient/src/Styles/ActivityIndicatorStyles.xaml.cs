@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace PRIRADEX.bellatia.MobileClient.Styles
 {
-    [XamlFilePath("Styles/ActivityIndicatorStyles.xaml")]
     public partial class ActivityIndicatorStyles : ResourceDictionary
     {
         public ActivityIndicatorStyles()

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 namespace PRIRADEX.bellatia.MobileClient.Styles
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Styles/AppShellStyles.xaml")]
 
     public partial class AppShellStyles : ResourceDictionary
     {

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace PRIRADEX.bellatia.MobileClient.Styles
 {
-    [XamlFilePath("Styles/FontStyles.xaml")]
     public partial class FontStyles : ResourceDictionary
     {
         /// <summary>

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace PRIRADEX.bellatia.MobileClient.Styles
 {
-    [XamlFilePath("Styles/GridStyles.xaml")]
     public partial class GridStyles : ResourceDictionary
     {
         /// <summary>

@@ -20,6 +20,14 @@ namespace PRIRADEX.bellatia.MobileClient.Svg
             return ConvertToSvgImageSource(string.Empty);
         }
 
+        /// <summary>
+        /// Wraps the path (an embedded resource with the resource:// prefix) in a vector image source.
+        /// </summary>
+        private static IVectorImageSource ConvertToSvgImageSource(string path)
+        {
+            return SvgImageSource.FromFile(path);
+        }
+
         #endregion
 
         #region Delegates

@@ -63,7 +63,7 @@ namespace PRIRADEX.bellatia.MobileClient.Welcome
       {
          if (!await EssentialsFactory.CurrentEssentials().TryOpenUriAsync(Constants.PrivacyPolicy))
          {
-            await DisplayAlert(Resources.PrivacyPolicy, Resources.OpenLinkFailed, Resources.Cancel);
+            await DisplayAlert(Properties.Resources.PrivacyPolicy, Properties.Resources.OpenLinkFailed, Properties.Resources.Cancel);
          }
       }
 
@@ -71,7 +71,7 @@ namespace PRIRADEX.bellatia.MobileClient.Welcome
       {
          // Clears DidFirstStartup rather than setting it; only the flag bit changes, and the other
          // bits are left as they are.
-         DatabaseFactory.CurrentDatabase().ApplicationSettings.Flags &= ~ApplicationSettingsFlags.DidFirstStartup;
+         DatabaseFactory.CurrentDatabase().ApplicationSettings.Flags &= ~ApplicationSettingsFlags.IsFirstStart;
          RaiseOnStartRegistration();
       }
 

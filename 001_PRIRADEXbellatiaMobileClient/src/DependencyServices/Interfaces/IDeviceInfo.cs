@@ -5,7 +5,7 @@ namespace PRIRADEX.bellatia.MobileClient.DependencyServices.Interfaces {
 	public interface IDeviceInfo {
 		string GetModel();
 
-		Models.DeviceInfo.OperatingSystem GetOperatingSystem();
+		MobileClient.Models.DeviceInfo.OperatingSystem GetOperatingSystem();
 
 		string GetOperatingSystemVersion();
 	}

@@ -101,7 +101,7 @@ namespace PRIRADEX.bellatia.MobileClient.Registration.Code
         {
             if (string.IsNullOrWhiteSpace(ViewModel.Code))
             {
-                await ShowError(Resources.CodeNotEmpty);
+                await ShowError(Properties.Resources.CodeNotEmpty);
                 return;
             }
 
@@ -109,7 +109,7 @@ namespace PRIRADEX.bellatia.MobileClient.Registration.Code
             // excluded so that saving it again unchanged is not rejected.
             if (DatabaseFactory.CurrentDatabase().RemarkGroupRegistrations.CodeRegistrations.Any(registration => registration.Value.Code == ViewModel.Code && registration.Value.RegistrationId != _registrationId))
             {
-                await DisplayAlert(Resources.Registration_CodeRegistration, Resources.CodeRegistrationAlreadyExists, Resources.OK);
+                await DisplayAlert(Properties.Resources.Registration_CodeRegistration, Properties.Resources.CodeRegistrationAlreadyExists, Properties.Resources.OK);
                 return;
             }
             if (_registrationId != null)
@@ -133,7 +133,7 @@ namespace PRIRADEX.bellatia.MobileClient.Registration.Code
             }
 
             // When offline the entry stays stored as Pending and nothing is sent now.
-            if (Models.ApplicationState.Instance.IsOffline)
+            if (MobileClient.Models.ApplicationState.Instance.IsOffline)
             {
                 return;
             }

@@ -11,10 +11,6 @@ namespace PRIRADEX.bellatia.MobileClient.Registration.Details {
         /// </summary>
         private const string WarningIcon = "\uF02A";
 
-        public RegistrationDetails() {
-            InitializeComponent();
-        }
-
         private void InitializeComponent() {
             SetBinding(Page.TitleProperty, Translate("Registration"));
             SetDynamicResource(VisualElement.BackgroundColorProperty, "BackgroundColor");

@@ -144,7 +144,7 @@ namespace PRIRADEX.bellatia.MobileClient.Registration.Details
             // local store.
             if (!isRegistrationValid && DatabaseFactory.CurrentDatabase().RemarkGroupRegistrations.Items.TryGetValue(_registrationId, out RemarkGroupRegistration registration))
             {
-                RegistrationManager.ShowRegistrationInvalidInfo(_registrationId, Resources.RegistrationsRemoved);
+                RegistrationManager.ShowRegistrationInvalidInfo(_registrationId, Properties.Resources.RegistrationsRemoved);
             }
 
             // Re-read after verification so the displayed time reflects any timestamp the
@@ -170,7 +170,7 @@ namespace PRIRADEX.bellatia.MobileClient.Registration.Details
 
             if (!await MobileService.RemoveRegistration(ViewModel.RegistrationId))
             {
-                await DisplayAlert(Resources.Settings_Info, Resources.UnexpectedError, Resources.Cancel);
+                await DisplayAlert(Properties.Resources.Settings_Info, Properties.Resources.UnexpectedError, Properties.Resources.Cancel);
 
                 ViewModel.IsLoading = false;
 

@@ -9,7 +9,7 @@ namespace PRIRADEX.bellatia.MobileClient.Registration.Email
     using System.Timers;
     using Controls;
     using Helpers;
-    using Models;
+    using MobileClient.Models;
     using PersistentStorage;
     using PersistentStorage.Models;
     using Properties;
@@ -125,7 +125,7 @@ namespace PRIRADEX.bellatia.MobileClient.Registration.Email
             if (string.IsNullOrWhiteSpace(this.ViewModel.MailAddress))
             {
                 // Mail field is empty
-                await this.ShowError(Resources.Registration_EmailFormat);
+                await this.ShowError(Properties.Resources.Registration_EmailFormat);
                 return;
             }
 

@@ -9,7 +9,6 @@ using PRIRADEX.bellatia.MobileClient.Extensions;
 using PRIRADEX.bellatia.MobileClient.Helpers;
 using PRIRADEX.bellatia.MobileClient.PersistentStorage;
 using PRIRADEX.bellatia.MobileClient.Properties;
-using PRIRADEX.bellatia.MobileClient.ProtocolExtensions;
 using PRIRADEX.bellatia.MobileClient.Registration.Enums;
 using PRIRADEX.bellatia.MobileClient.Registration.Models;
 using PRIRADEX.bellatia.MobileClient.Services;
@@ -17,6 +16,7 @@ using PRIRADEX.bellatia.MobileClient.Services.Models;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Region = PRIRADEX.bellatia.MobileClient.Registration.Models.Region;
 
 namespace PRIRADEX.bellatia.MobileClient.Registration.Email
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using PRIRADEX.bellatia.MobileClient.Enums;
 using PRIRADEX.bellatia.MobileClient.Error;
 using PRIRADEX.bellatia.MobileClient.Error.Enums;
 using PRIRADEX.bellatia.MobileClient.Extensions;

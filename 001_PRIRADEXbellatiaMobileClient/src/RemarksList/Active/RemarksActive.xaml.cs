@@ -16,9 +16,11 @@ using PRIRADEX.bellatia.MobileClient.Services.Models;
 using PRIRADEX.bellatia.MobileClient.Shell;
 using PRIRADEX.bellatia.MobileClient.Toolbar;
 using Xamarin.Forms;
+using CategorizationLocalization = PRIRADEX.bellatia.MobileClient.Categories.Models.CategorizationLocalization;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
+using ListView = Xamarin.Forms.ListView;
 
 namespace PRIRADEX.bellatia.MobileClient.RemarksList.Active
 {

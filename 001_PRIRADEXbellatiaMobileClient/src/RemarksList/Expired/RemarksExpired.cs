@@ -162,7 +162,7 @@ namespace PRIRADEX.bellatia.MobileClient.RemarksList.Expired
                     .Remarks.Confirmations
                     .FirstOrDefault(confirmation =>
                         confirmation.Value.RemarkId == viewModelItem.RemarkId &&
-                        (int) confirmation.Value.FragmentType == (int) Services.Models.RemarkFragmentType.General &&
+                        (int) confirmation.Value.FragmentType == (int) Services.Models.RemarkFragmentType.Remark &&
                         (int) confirmation.Value.Type < (int) Models.Remark.Enums.ConfirmationType.Displayed).Value;
 
             // A null result means the fragment has no confirmation still below Displayed. There is
@@ -224,7 +224,7 @@ namespace PRIRADEX.bellatia.MobileClient.RemarksList.Expired
                         DatabaseFactory.CurrentDatabase().Remarks.Confirmations.Any(
                             confirmation =>
                                 confirmation.Value.RemarkId == x.Remark.RemarkId && (int) confirmation.Value.FragmentType ==
-                                (int) Services.Models.RemarkFragmentType.General &&
+                                (int) Services.Models.RemarkFragmentType.Remark &&
                                 (int) confirmation.Value.Type <
                                 (int) Models.Remark.Enums.ConfirmationType.Displayed)),
                     x.Remark.IsActiveResolveMessage));

@@ -13,6 +13,7 @@ using PRIRADEX.bellatia.MobileClient.RemarksFilter.Manager;
 using PRIRADEX.bellatia.MobileClient.Shell;
 using PRIRADEX.bellatia.MobileClient.Toolbar;
 using Xamarin.Forms;
+using CategorizationLocalization = PRIRADEX.bellatia.MobileClient.Categories.Models.CategorizationLocalization;
 using Xamarin.Forms.Xaml;
 
 namespace PRIRADEX.bellatia.MobileClient.RemarksList.History

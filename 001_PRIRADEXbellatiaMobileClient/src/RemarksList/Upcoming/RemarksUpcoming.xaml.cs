@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using PRIRADEX.bellatia.MobileClient.Categories.Models;
-using PRIRADEX.bellatia.MobileClient.Extensions.System;
 using PRIRADEX.bellatia.MobileClient.Models.Remark.Enums;
 using PRIRADEX.bellatia.MobileClient.PersistentStorage;
 using PRIRADEX.bellatia.MobileClient.PersistentStorage.Models;
@@ -13,6 +12,7 @@ using PRIRADEX.bellatia.MobileClient.RemarksFilter.Manager;
 using PRIRADEX.bellatia.MobileClient.Shell;
 using PRIRADEX.bellatia.MobileClient.Toolbar;
 using Xamarin.Forms;
+using CategorizationLocalization = PRIRADEX.bellatia.MobileClient.Categories.Models.CategorizationLocalization;
 using RemarkFragmentType = PRIRADEX.bellatia.MobileClient.Services.Models.RemarkFragmentType;
 
 namespace PRIRADEX.bellatia.MobileClient.RemarksList.Upcoming

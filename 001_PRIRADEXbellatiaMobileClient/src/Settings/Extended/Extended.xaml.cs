@@ -7,7 +7,6 @@ using PRIRADEX.bellatia.MobileClient.Toolbar;
 using PRIRADEX.bellatia.MobileClient.ErrorLogging;
 using PRIRADEX.bellatia.MobileClient.PersistentStorage.Enums;
 using PRIRADEX.bellatia.MobileClient.PersistentStorage;
-using PRIRADEX.bellatia.MobileClient.Resources;
 using PRIRADEX.bellatia.MobileClient.Shell;
 
 namespace PRIRADEX.bellatia.MobileClient.Settings.Extended

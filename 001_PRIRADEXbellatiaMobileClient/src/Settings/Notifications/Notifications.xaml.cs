@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace PRIRADEX.bellatia.MobileClient.Settings.Notifications
 {
-    [XamlFilePath("Settings/Notifications/Notifications.xaml")]
     public partial class Notifications : ContentPage
     {
         public static readonly BindableProperty ViewModelProperty = BindableProperty.Create(propertyName: nameof(ViewModel), returnType: typeof(ViewModel), declaringType: typeof(Notifications), defaultValue: default(ViewModel), defaultBindingMode: BindingMode.TwoWay);

@@ -1,0 +1,46 @@
+// Stand-in for FFImageLoading: ImageService, Configuration and IMiniLogger. Not the real library.
+// No image is loaded or drawn, so the service only keeps the configuration it was given.
+using System;
+
+namespace FFImageLoading
+{
+    public class ImageService
+    {
+        public static ImageService Instance { get; } = new ImageService();
+
+        public Config.Configuration Config { get; private set; }
+
+        public void Initialize(Config.Configuration configuration)
+        {
+            Config = configuration;
+        }
+    }
+}
+
+namespace FFImageLoading.Config
+{
+    public class Configuration
+    {
+        public bool VerboseLogging { get; set; }
+
+        public bool VerbosePerformanceLogging { get; set; }
+
+        public bool VerboseMemoryCacheLogging { get; set; }
+
+        public bool VerboseLoadingCancelledLogging { get; set; }
+
+        public Helpers.IMiniLogger Logger { get; set; }
+    }
+}
+
+namespace FFImageLoading.Helpers
+{
+    public interface IMiniLogger
+    {
+        void Debug(string message);
+
+        void Error(string errorMessage);
+
+        void Error(string errorMessage, Exception ex);
+    }
+}
