@@ -1,3 +1,5 @@
+using System;
+
 namespace PRIRADEX.bellatia.MobileClient
 {
     public static class Constants
@@ -12,7 +14,10 @@ namespace PRIRADEX.bellatia.MobileClient
         public static string LanguageDefaultIsoCode { get; } = "en";
         public static string ListenConnectionString { get; } = "Endpoint=sb://notifications-prod.vendor.example/;SharedAccessKeyName=DefaultListenSharedAccessSignature;SharedAccessKey=<shared-access-key>";
         public static string NotificationHubName { get; } = "PRIRADEX.bellatia.MobileClient-Prod";
-        public static string WebserviceBaseUrl { get; } = "https://mobileservice.vendor.example/api/v2/";
+        /// <summary>
+        /// The environment variable BELLATIA_WEBSERVICE_URL points it elsewhere (a web service on this machine).
+        /// </summary>
+        public static string WebserviceBaseUrl { get; } = Environment.GetEnvironmentVariable("BELLATIA_WEBSERVICE_URL") ?? "https://mobileservice.vendor.example/api/v2/";
         /// <summary>
         /// Stored data versions are expected between MinCompatibleDataVersion and this value.
         /// </summary>

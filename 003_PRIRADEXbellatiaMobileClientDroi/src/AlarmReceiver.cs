@@ -31,7 +31,7 @@ namespace PRIRADEX.bellatia.MobileClient.Droid
 
 			if (VersionHistory.IsOutdated())
 			{
-				_ = await VersionHistory.Instance.Update();
+				await VersionHistory.Instance.Update();
 			}
 
 			int alarmId = intent.GetIntExtra("alarmId", -1);

@@ -23,7 +23,7 @@ namespace PRIRADEX.bellatia.MobileClient.Droid
 
 			if (VersionHistory.IsOutdated())
 			{
-				_ = await VersionHistory.Instance.Update();
+				await VersionHistory.Instance.Update();
 			}
 
 			List <ScheduledNotification> notifications = DatabaseFactory.CurrentDatabase().Notifications.ScheduledNotifications.Values.ToList();

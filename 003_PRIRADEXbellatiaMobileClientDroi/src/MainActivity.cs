@@ -56,7 +56,7 @@ namespace PRIRADEX.bellatia.MobileClient.Droid
 
 				if (VersionHistory.IsOutdated())
 				{
-					_ = await VersionHistory.Instance.Update();
+					await VersionHistory.Instance.Update();
 				}
 			}).Wait();
 

@@ -30,7 +30,7 @@ namespace PRIRADEX.bellatia.MobileClient.Droid
 
 			if (VersionHistory.IsOutdated())
 			{
-				_ = await VersionHistory.Instance.Update();
+				await VersionHistory.Instance.Update();
 			}
 
 			await SendRegistrationToServer(token);
@@ -44,7 +44,7 @@ namespace PRIRADEX.bellatia.MobileClient.Droid
 
 			if (VersionHistory.IsOutdated())
 			{
-				_ = await VersionHistory.Instance.Update();
+				await VersionHistory.Instance.Update();
 			}
 
 			// In the foreground, no device notification is posted. The app is only flagged that
@@ -92,9 +92,9 @@ namespace PRIRADEX.bellatia.MobileClient.Droid
 				CreateNotification("Unknown message details", sb.ToString(), vibrate, useSound, useLight, lightValueString);
 			}
 			
-			// Settings are reloaded first, so ForceUpdate is set on the current copy.
+			// Settings are reloaded first, so OpenUnreadMessages is set on the current copy.
 			await DatabaseFactory.CurrentDatabase().LoadApplicationSettingsAsync(false);
-			DatabaseFactory.CurrentDatabase().ApplicationSettings.Flags |= ApplicationSettingsFlags.ForceUpdate;
+			DatabaseFactory.CurrentDatabase().ApplicationSettings.Flags |= ApplicationSettingsFlags.OpenUnreadMessages;
 		}
 
 		private static async Task SendRegistrationToServer(string token)

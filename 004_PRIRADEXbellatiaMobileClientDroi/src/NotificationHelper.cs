@@ -103,7 +103,7 @@ namespace PRIRADEX.bellatia.MobileClient.Droid.Service
         /// </summary>        
         public static void ScheduleNotification(ScheduledNotification scheduledNotification)
         {
-            ScheduleNotification(scheduledNotification, DependencyService.Get<IAndroidHelper>().GetAlarmReceiverType());
+            ScheduleNotification(scheduledNotification, Xamarin.Forms.DependencyService.Get<IAndroidHelper>().GetAlarmReceiverType());
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace PRIRADEX.bellatia.MobileClient.Droid.Service
         /// </summary>
         public static void CancelScheduledNotification(int id)
         {
-            CancelScheduledNotification(id, DependencyService.Get<IAndroidHelper>().GetAlarmReceiverType());
+            CancelScheduledNotification(id, Xamarin.Forms.DependencyService.Get<IAndroidHelper>().GetAlarmReceiverType());
         }
 
         /// <summary>

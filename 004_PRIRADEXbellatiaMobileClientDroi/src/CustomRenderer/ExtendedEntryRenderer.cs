@@ -7,6 +7,7 @@ using PRIRADEX.bellatia.MobileClient.Controls;
 using PRIRADEX.bellatia.MobileClient.Droid.Service.CustomRenderer;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(PRIRADEX.bellatia.MobileClient.Controls.ExtendedEntry), typeof(PRIRADEX.bellatia.MobileClient.Droid.Service.CustomRenderer.ExtendedEntryRenderer))]
 namespace PRIRADEX.bellatia.MobileClient.Droid.Service.CustomRenderer
 {
     public class ExtendedEntryRenderer : EntryRenderer

@@ -14,6 +14,7 @@ using Xamarin.Forms.Platform.Android;
 
 using Object = Java.Lang.Object;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(PRIRADEX.bellatia.MobileClient.Controls.ExtendedLabel), typeof(PRIRADEX.bellatia.MobileClient.Droid.Service.CustomRenderer.ExtendedLabelCustomRenderer))]
 namespace PRIRADEX.bellatia.MobileClient.Droid.Service.CustomRenderer
 {
     public class ExtendedLabelCustomRenderer : LabelRenderer

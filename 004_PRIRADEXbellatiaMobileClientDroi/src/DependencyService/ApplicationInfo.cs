@@ -8,6 +8,7 @@ using PRIRADEX.bellatia.MobileClient.DependencyServices.Interfaces;
 using PRIRADEX.bellatia.MobileClient.Droid.Service.Interfaces;
 using PRIRADEX.bellatia.MobileClient.Licenses.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PRIRADEX.bellatia.MobileClient.Droid.Service.DependencyService.ApplicationInfo))]
 namespace PRIRADEX.bellatia.MobileClient.Droid.Service.DependencyService
 {
     public class ApplicationInfo : IApplicationInfo

@@ -5,6 +5,7 @@ using PRIRADEX.bellatia.MobileClient.DependencyServices.Interfaces;
 using PRIRADEX.bellatia.MobileClient.ErrorLogging;
 using PRIRADEX.bellatia.MobileClient.Security;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PRIRADEX.bellatia.MobileClient.Droid.Service.DependencyService.Crypto))]
 namespace PRIRADEX.bellatia.MobileClient.Droid.Service.DependencyService
 {
     public class Crypto : ICrypto

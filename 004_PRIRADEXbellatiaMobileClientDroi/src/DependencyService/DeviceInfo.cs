@@ -1,6 +1,7 @@
 using PRIRADEX.bellatia.MobileClient.DependencyServices.Interfaces;
 using PRIRADEX.bellatia.MobileClient.Models.DeviceInfo;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PRIRADEX.bellatia.MobileClient.Droid.Service.DependencyService.DeviceInfo))]
 namespace PRIRADEX.bellatia.MobileClient.Droid.Service.DependencyService
 {
     public class DeviceInfo : IDeviceInfo

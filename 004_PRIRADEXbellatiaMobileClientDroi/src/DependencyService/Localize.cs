@@ -2,6 +2,7 @@ using System.Globalization;
 using PRIRADEX.bellatia.MobileClient.DependencyServices.Interfaces;
 using Java.Util;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PRIRADEX.bellatia.MobileClient.Droid.Service.DependencyService.Localize))]
 namespace PRIRADEX.bellatia.MobileClient.Droid.Service.DependencyService
 {
     public class Localize : ILocalize

@@ -9,10 +9,10 @@ using PRIRADEX.bellatia.MobileClient.Droid.Service.Interfaces;
 using System.Timers;
 using Android.OS;
 using Android.App;
-using PRIRADEX.bellatia.MobileClient.Droid.Service.Notification;
 using WindowsAzure.Messaging;
 using Android.Content;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PRIRADEX.bellatia.MobileClient.Droid.Service.DependencyService.Notification))]
 namespace PRIRADEX.bellatia.MobileClient.Droid.Service.DependencyService
 {
     public class Notification : INotification

@@ -5,6 +5,7 @@ using PRIRADEX.bellatia.MobileClient.DependencyServices.Interfaces;
 using PRIRADEX.bellatia.MobileClient.ErrorLogging;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PRIRADEX.bellatia.MobileClient.Droid.Service.DependencyService.Share))]
 namespace PRIRADEX.bellatia.MobileClient.Droid.Service.DependencyService
 {
     public class Share : IShare
@@ -47,7 +48,7 @@ namespace PRIRADEX.bellatia.MobileClient.Droid.Service.DependencyService
             intent.PutExtra(Intent.ExtraText, text);
             var chooserIntent = Intent.CreateChooser(intent, string.Empty);
             chooserIntent.SetFlags(ActivityFlags.ClearTop);
-            chooserIntent.SetFlags(ActivityFlags.NewTask);
+            chooserIntent.AddFlags(ActivityFlags.NewTask);
 
             activity.StartActivity(chooserIntent);
 

@@ -1,0 +1,255 @@
+// Stand-in for Xamarin.Forms.Platform.Android: the platform part of showing an application's pages.
+// Not the real library. It decides which pages are on screen (the top modal, else the main page,
+// followed down through Shell, NavigationPage, TabbedPage and FlyoutPage), makes Shell content pages,
+// sends Appearing/Disappearing as pages come and go, enables them so that DisplayAlert and
+// DisplayActionSheet arrive here, creates a renderer for each element of the shown page and lays the
+// page out on a phone-sized screen. The device program calls Update after each piece of work on its
+// main loop, answers dialogs with Answer and presses Back through the activity.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Android.Content;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public sealed class FormsPlatform : IDisposable
+    {
+        #region State
+
+        private readonly Context _context;
+        private readonly List<object> _dialogs = new List<object>();
+        private readonly List<Page> _shown = new List<Page>();
+        private readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> _renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
+        private readonly HashSet<Element> _watched = new HashSet<Element>();
+        private bool _treeChanged = true;
+
+        public FormsPlatform(Context context, Application application)
+        {
+            _context = context;
+            Application = application;
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (_, args) => _dialogs.Add(args));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (_, args) => _dialogs.Add(args));
+            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (_, args) => _dialogs.Add(args));
+            Current = this;
+        }
+
+        /// <summary>The platform of the activity that loaded the application last.</summary>
+        public static FormsPlatform Current { get; private set; }
+
+        public Application Application { get; }
+
+        /// <summary>Open alerts, action sheets and prompts (AlertArguments, ActionSheetArguments, PromptArguments), oldest first.</summary>
+        public IReadOnlyList<object> Dialogs => _dialogs;
+
+        /// <summary>The pages on screen, outermost first; the last is the page the user sees.</summary>
+        public IReadOnlyList<Page> ShownPages => _shown;
+
+        public Page CurrentPage => _shown.LastOrDefault();
+
+        public IVisualElementRenderer GetRenderer(VisualElement element) => _renderers.TryGetValue(element, out var renderer) ? renderer : null;
+
+        public void Dispose()
+        {
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+            MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
+            foreach (var element in _watched)
+            {
+                element.DescendantAdded -= OnDescendantAdded;
+            }
+
+            if (Current == this)
+            {
+                Current = null;
+            }
+        }
+
+        #endregion
+
+        #region Shown pages
+
+        /// <summary>
+        /// Brings the screen up to date: pages that left get Disappearing (innermost first), pages that
+        /// came get enabled and Appearing (outermost first), one at a time, since an Appearing handler
+        /// may navigate again.
+        /// </summary>
+        public void Update()
+        {
+            for (var round = 0; round < 20; round++)
+            {
+                var wanted = ComputeShownPages();
+                var same = 0;
+                while (same < wanted.Count && same < _shown.Count && wanted[same] == _shown[same])
+                {
+                    same++;
+                }
+
+                if (same == wanted.Count && same == _shown.Count)
+                {
+                    break;
+                }
+
+                _treeChanged = true;
+                var gone = _shown.Skip(same).Where(p => !wanted.Contains(p)).Reverse().ToList();
+                _shown.RemoveRange(same, _shown.Count - same);
+                foreach (var page in gone)
+                {
+                    ((IPageController)page).SendDisappearing();
+                }
+
+                if (same < wanted.Count)
+                {
+                    var page = wanted[same];
+                    _shown.Add(page);
+                    Watch(page);
+                    page.IsPlatformEnabled = true;
+                    ((IPageController)page).SendAppearing();
+                }
+            }
+
+            if (_treeChanged && CurrentPage != null)
+            {
+                _treeChanged = false;
+                Realize(CurrentPage);
+            }
+        }
+
+        private List<Page> ComputeShownPages()
+        {
+            var pages = new List<Page>();
+            var root = Application.MainPage;
+            if (root != null)
+            {
+                var modals = root.Navigation.ModalStack;
+                Follow(modals.Count > 0 ? modals[modals.Count - 1] : root, pages);
+            }
+
+            return pages;
+        }
+
+        private static void Follow(Page page, List<Page> pages)
+        {
+            if (page == null)
+            {
+                return;
+            }
+
+            pages.Add(page);
+            switch (page)
+            {
+                case Shell shell:
+                    var section = shell.CurrentItem?.CurrentItem;
+                    if (section == null)
+                    {
+                        return;
+                    }
+
+                    var stack = section.Stack;
+                    var content = section.CurrentItem == null ? null : ((IShellContentController)section.CurrentItem).GetOrCreateContent();
+                    Follow(stack.Count > 1 ? stack[stack.Count - 1] : content, pages);
+                    break;
+                case NavigationPage navigation:
+                    Follow(navigation.CurrentPage, pages);
+                    break;
+                case TabbedPage tabbed:
+                    Follow(tabbed.CurrentPage, pages);
+                    break;
+                case CarouselPage carousel:
+                    Follow(carousel.CurrentPage, pages);
+                    break;
+                case FlyoutPage flyout:
+                    Follow(flyout.Detail, pages);
+                    break;
+            }
+        }
+
+        private void Watch(Element element)
+        {
+            if (_watched.Add(element))
+            {
+                element.DescendantAdded += OnDescendantAdded;
+            }
+        }
+
+        private void OnDescendantAdded(object sender, ElementEventArgs e) => _treeChanged = true;
+
+        #endregion
+
+        #region Renderers and layout
+
+        /// <summary>Creates the renderers of the page and its elements that have none yet, then lays the page out.</summary>
+        private void Realize(Page page)
+        {
+            foreach (var element in new[] { page }.Concat(((IElementController)page).Descendants()).OfType<VisualElement>())
+            {
+                if (_renderers.TryGetValue(element, out _))
+                {
+                    continue;
+                }
+
+                var type = Registrar.Registered.GetHandlerType(element.GetType());
+                var renderer = type != null && typeof(IVisualElementRenderer).IsAssignableFrom(type)
+                    ? (IVisualElementRenderer)Activator.CreateInstance(type, _context)
+                    : new DefaultRenderer(_context);
+                _renderers.Add(element, renderer);
+                renderer.SetElement(element);
+                Forms.SendViewInitialized(element, renderer.View);
+            }
+
+            var screen = Device.Info.ScaledScreenSize;
+            page.Layout(new Rectangle(0, 0, screen.Width, screen.Height));
+        }
+
+        #endregion
+
+        #region Dialogs and Back
+
+        /// <summary>
+        /// Closes the dialog with the button showing <paramref name="button"/> (null: dismissed with
+        /// Back). For a prompt, <paramref name="text"/> is the text typed.
+        /// </summary>
+        public void Answer(object dialog, string button, string text = null)
+        {
+            _dialogs.Remove(dialog);
+            switch (dialog)
+            {
+                case AlertArguments alert:
+                    alert.SetResult(button != null && button == alert.Accept);
+                    break;
+                case ActionSheetArguments sheet:
+                    sheet.SetResult(button);
+                    break;
+                case PromptArguments prompt:
+                    prompt.SetResult(button != null && button == prompt.Accept ? text ?? prompt.InitialValue ?? string.Empty : null);
+                    break;
+            }
+        }
+
+        /// <summary>Back goes to the top modal page, which may handle it, else it is popped; without a modal the main page decides.</summary>
+        public bool SendBackButtonPressed()
+        {
+            var root = Application.MainPage;
+            if (root == null)
+            {
+                return false;
+            }
+
+            var modals = root.Navigation.ModalStack;
+            if (modals.Count == 0)
+            {
+                return root.SendBackButtonPressed();
+            }
+
+            if (!modals[modals.Count - 1].SendBackButtonPressed())
+            {
+                root.Navigation.PopModalAsync();
+            }
+
+            return true;
+        }
+
+        #endregion
+    }
+}
