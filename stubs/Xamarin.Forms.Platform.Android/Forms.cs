@@ -74,10 +74,6 @@ namespace Xamarin.Forms
         public ExportRendererAttribute(Type handler, Type target) : base(handler, target)
         {
         }
-
-        public ExportRendererAttribute(Type handler, Type target, Type[] supportedVisuals) : base(handler, target, supportedVisuals)
-        {
-        }
     }
 
     #endregion
@@ -90,10 +86,7 @@ namespace Xamarin.Forms
         private readonly int _mainThread = Environment.CurrentManagedThreadId;
         private static readonly HttpClient Http = new HttpClient();
 
-        public PlatformServices(SynchronizationContext main)
-        {
-            _main = main;
-        }
+        public PlatformServices(SynchronizationContext main) => _main = main ?? throw new InvalidOperationException("Forms.Init must run on the main thread");
 
         public bool IsInvokeRequired => Environment.CurrentManagedThreadId != _mainThread;
 
@@ -101,17 +94,7 @@ namespace Xamarin.Forms
 
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
-        public void BeginInvokeOnMainThread(Action action)
-        {
-            if (_main == null)
-            {
-                action();
-            }
-            else
-            {
-                _main.Post(_ => action(), null);
-            }
-        }
+        public void BeginInvokeOnMainThread(Action action) => _main.Post(_ => action(), null);
 
         /// <summary>Calls back on the main loop after each interval until the callback returns false.</summary>
         public void StartTimer(TimeSpan interval, Func<bool> callback)
@@ -136,28 +119,15 @@ namespace Xamarin.Forms
 
         public string GetHash(string input) => GetMD5Hash(input);
 
-        public string GetMD5Hash(string input)
-        {
-            var hash = MD5.HashData(Encoding.UTF8.GetBytes(input));
-            return string.Concat(hash.Select(b => b.ToString("x2")));
-        }
+        public string GetMD5Hash(string input) => Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(input)));
 
-        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
+        private static readonly Dictionary<NamedSize, double> NamedSizes = new Dictionary<NamedSize, double>
         {
-            switch (size)
-            {
-                case NamedSize.Micro: return 10;
-                case NamedSize.Small: return 14;
-                case NamedSize.Medium: return 17;
-                case NamedSize.Large: return 22;
-                case NamedSize.Body: return 16;
-                case NamedSize.Caption: return 12;
-                case NamedSize.Header: return 96;
-                case NamedSize.Title: return 24;
-                case NamedSize.Subtitle: return 16;
-                default: return 14;
-            }
-        }
+            [NamedSize.Micro] = 10, [NamedSize.Small] = 14, [NamedSize.Medium] = 17, [NamedSize.Large] = 22, [NamedSize.Body] = 16,
+            [NamedSize.Caption] = 12, [NamedSize.Header] = 96, [NamedSize.Title] = 24, [NamedSize.Subtitle] = 16
+        };
+
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => NamedSizes.TryGetValue(size, out var points) ? points : 14;
 
         public Color GetNamedColor(string name) => Color.Default;
 
@@ -166,15 +136,9 @@ namespace Xamarin.Forms
         public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStorage();
 
         /// <summary>Asks Android to view the address, as Device.OpenUri does on a phone.</summary>
-        public void OpenUriAction(Uri uri)
-        {
-            Forms.Context.StartActivity(new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(uri.ToString())));
-        }
+        public void OpenUriAction(Uri uri) => Forms.Context.StartActivity(new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(uri.ToString())));
 
-        public void QuitApplication()
-        {
-            (Forms.Context as global::Android.App.Activity)?.Finish();
-        }
+        public void QuitApplication() => (Forms.Context as global::Android.App.Activity)?.Finish();
 
         /// <summary>A rough text size (8 by 20 units a character) so that layouts get non-zero bounds.</summary>
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
@@ -190,13 +154,9 @@ namespace Xamarin.Forms
     {
         public override bool SystemEnabled => false;
 
-        protected override void EnableTimer()
-        {
-        }
+        protected override void EnableTimer() { }
 
-        protected override void DisableTimer()
-        {
-        }
+        protected override void DisableTimer() { }
     }
 
     /// <summary>A 1080 x 1920 phone at 420 dpi.</summary>
@@ -209,21 +169,10 @@ namespace Xamarin.Forms
         public override double ScalingFactor => 2.625;
     }
 
-    /// <summary>The system styles Device.Styles names, sized as on Android.</summary>
+    /// <summary>No system styles: the app names none of Device.Styles.</summary>
     internal sealed class SystemResourcesProvider : ISystemResourcesProvider
     {
-        public IResourceDictionary GetSystemResources()
-        {
-            var dictionary = new ResourceDictionary();
-            foreach (var (key, size) in new[] { (Device.Styles.TitleStyleKey, 22.0), (Device.Styles.SubtitleStyleKey, 16.0), (Device.Styles.BodyStyleKey, 14.0), (Device.Styles.CaptionStyleKey, 12.0), (Device.Styles.ListItemTextStyleKey, 16.0), (Device.Styles.ListItemDetailTextStyleKey, 14.0) })
-            {
-                var style = new Style(typeof(Label));
-                style.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = size });
-                dictionary[key] = style;
-            }
-
-            return dictionary;
-        }
+        public IResourceDictionary GetSystemResources() => new ResourceDictionary();
     }
 
     /// <summary>The application's own storage: a folder under the local application data folder.</summary>
@@ -231,11 +180,7 @@ namespace Xamarin.Forms
     {
         private static readonly string Root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ".isolated-storage");
 
-        private static string Full(string path)
-        {
-            Directory.CreateDirectory(Root);
-            return Path.Combine(Root, path);
-        }
+        private static string Full(string path) => Path.Combine(Directory.CreateDirectory(Root).FullName, path);
 
         public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
 

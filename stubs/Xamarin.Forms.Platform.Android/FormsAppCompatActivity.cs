@@ -4,7 +4,6 @@
 // a stop sends Resume, a stop sends Sleep. Back goes to the shown pages first.
 using System;
 using Android.App;
-using Android.Content;
 using Android.OS;
 using Application = Xamarin.Forms.Application;
 
@@ -12,16 +11,12 @@ namespace Xamarin.Forms.Platform.Android
 {
     public class FormsAppCompatActivity : Activity
     {
-        #region Fields
+        #region Application
 
         private Application _application;
         private bool _created;
         private bool _startSent;
         private bool _sleeping;
-
-        #endregion
-
-        #region Properties
 
         /// <summary>Layout resources of the tab bar and toolbar; kept, nothing is inflated.</summary>
         public static int TabLayoutResource { get; set; }
@@ -30,10 +25,6 @@ namespace Xamarin.Forms.Platform.Android
 
         /// <summary>The platform showing the loaded application's pages (null before LoadApplication).</summary>
         public FormsPlatform Platform { get; private set; }
-
-        #endregion
-
-        #region Application
 
         /// <summary>Makes the application current and its main page the one shown.</summary>
         protected void LoadApplication(Application application)
@@ -62,17 +53,12 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnStart()
         {
             base.OnStart();
-            if (_application == null)
-            {
-                return;
-            }
-
-            if (!_startSent)
+            if (_application != null && !_startSent)
             {
                 _startSent = true;
                 _application.SendStart();
             }
-            else if (_sleeping)
+            else if (_application != null && _sleeping)
             {
                 _sleeping = false;
                 _application.SendResume();
@@ -88,7 +74,7 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnStop()
         {
             base.OnStop();
-            if (_application != null && _startSent && !_sleeping)
+            if (_startSent && !_sleeping)
             {
                 _sleeping = true;
                 _application.SendSleep();
@@ -101,20 +87,13 @@ namespace Xamarin.Forms.Platform.Android
             base.OnDestroy();
         }
 
-        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
-        {
-            base.OnActivityResult(requestCode, resultCode, data);
-        }
-
         /// <summary>The shown pages handle Back first (pop a page or a modal); otherwise the activity finishes.</summary>
         public override void OnBackPressed()
         {
-            if (Platform != null && Platform.SendBackButtonPressed())
+            if (Platform == null || !Platform.SendBackButtonPressed())
             {
-                return;
+                base.OnBackPressed();
             }
-
-            base.OnBackPressed();
         }
 
         #endregion

@@ -31,7 +31,6 @@ namespace Xamarin.Forms.Platform.Android
             Application = application;
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (_, args) => _dialogs.Add(args));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (_, args) => _dialogs.Add(args));
-            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (_, args) => _dialogs.Add(args));
             Current = this;
         }
 
@@ -40,7 +39,7 @@ namespace Xamarin.Forms.Platform.Android
 
         public Application Application { get; }
 
-        /// <summary>Open alerts, action sheets and prompts (AlertArguments, ActionSheetArguments, PromptArguments), oldest first.</summary>
+        /// <summary>Open alerts and action sheets (AlertArguments, ActionSheetArguments), oldest first.</summary>
         public IReadOnlyList<object> Dialogs => _dialogs;
 
         /// <summary>The pages on screen, outermost first; the last is the page the user sees.</summary>
@@ -54,7 +53,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
-            MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
             foreach (var element in _watched)
             {
                 element.DescendantAdded -= OnDescendantAdded;
@@ -73,7 +71,7 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>
         /// Brings the screen up to date: pages that left get Disappearing (innermost first), pages that
         /// came get enabled and Appearing (outermost first), one at a time, since an Appearing handler
-        /// may navigate again.
+        /// may navigate again. As on the phones, a Shell itself gets neither; its pages do.
         /// </summary>
         public void Update()
         {
@@ -94,7 +92,7 @@ namespace Xamarin.Forms.Platform.Android
                 _treeChanged = true;
                 var gone = _shown.Skip(same).Where(p => !wanted.Contains(p)).Reverse().ToList();
                 _shown.RemoveRange(same, _shown.Count - same);
-                foreach (var page in gone)
+                foreach (var page in gone.Where(p => !(p is Shell)))
                 {
                     ((IPageController)page).SendDisappearing();
                 }
@@ -103,9 +101,15 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     var page = wanted[same];
                     _shown.Add(page);
-                    Watch(page);
+                    if (_watched.Add(page))
+                    {
+                        page.DescendantAdded += OnDescendantAdded;
+                    }
                     page.IsPlatformEnabled = true;
-                    ((IPageController)page).SendAppearing();
+                    if (!(page is Shell))
+                    {
+                        ((IPageController)page).SendAppearing();
+                    }
                 }
             }
 
@@ -119,57 +123,34 @@ namespace Xamarin.Forms.Platform.Android
         private List<Page> ComputeShownPages()
         {
             var pages = new List<Page>();
-            var root = Application.MainPage;
-            if (root != null)
+            var modals = Application.MainPage?.Navigation.ModalStack;
+            for (var page = modals?.Count > 0 ? modals[modals.Count - 1] : Application.MainPage; page != null; page = Inner(page))
             {
-                var modals = root.Navigation.ModalStack;
-                Follow(modals.Count > 0 ? modals[modals.Count - 1] : root, pages);
+                pages.Add(page);
             }
 
             return pages;
         }
 
-        private static void Follow(Page page, List<Page> pages)
+        /// <summary>The page shown inside a page that holds others, or null.</summary>
+        private static Page Inner(Page page)
         {
-            if (page == null)
-            {
-                return;
-            }
-
-            pages.Add(page);
             switch (page)
             {
                 case Shell shell:
                     var section = shell.CurrentItem?.CurrentItem;
-                    if (section == null)
+                    if (section?.Stack.Count > 1)
                     {
-                        return;
+                        return section.Stack[section.Stack.Count - 1];
                     }
 
-                    var stack = section.Stack;
-                    var content = section.CurrentItem == null ? null : ((IShellContentController)section.CurrentItem).GetOrCreateContent();
-                    Follow(stack.Count > 1 ? stack[stack.Count - 1] : content, pages);
-                    break;
-                case NavigationPage navigation:
-                    Follow(navigation.CurrentPage, pages);
-                    break;
-                case TabbedPage tabbed:
-                    Follow(tabbed.CurrentPage, pages);
-                    break;
-                case CarouselPage carousel:
-                    Follow(carousel.CurrentPage, pages);
-                    break;
+                    return section?.CurrentItem == null ? null : ((IShellContentController)section.CurrentItem).GetOrCreateContent();
+                case IPageContainer<Page> container:
+                    return container.CurrentPage;
                 case FlyoutPage flyout:
-                    Follow(flyout.Detail, pages);
-                    break;
-            }
-        }
-
-        private void Watch(Element element)
-        {
-            if (_watched.Add(element))
-            {
-                element.DescendantAdded += OnDescendantAdded;
+                    return flyout.Detail;
+                default:
+                    return null;
             }
         }
 
@@ -206,11 +187,8 @@ namespace Xamarin.Forms.Platform.Android
 
         #region Dialogs and Back
 
-        /// <summary>
-        /// Closes the dialog with the button showing <paramref name="button"/> (null: dismissed with
-        /// Back). For a prompt, <paramref name="text"/> is the text typed.
-        /// </summary>
-        public void Answer(object dialog, string button, string text = null)
+        /// <summary>Closes the dialog with the button showing <paramref name="button"/> (null: dismissed with Back).</summary>
+        public void Answer(object dialog, string button)
         {
             _dialogs.Remove(dialog);
             switch (dialog)
@@ -221,9 +199,6 @@ namespace Xamarin.Forms.Platform.Android
                 case ActionSheetArguments sheet:
                     sheet.SetResult(button);
                     break;
-                case PromptArguments prompt:
-                    prompt.SetResult(button != null && button == prompt.Accept ? text ?? prompt.InitialValue ?? string.Empty : null);
-                    break;
             }
         }
 
@@ -231,15 +206,10 @@ namespace Xamarin.Forms.Platform.Android
         public bool SendBackButtonPressed()
         {
             var root = Application.MainPage;
-            if (root == null)
+            var modals = root?.Navigation.ModalStack;
+            if (root == null || modals.Count == 0)
             {
-                return false;
-            }
-
-            var modals = root.Navigation.ModalStack;
-            if (modals.Count == 0)
-            {
-                return root.SendBackButtonPressed();
+                return root?.SendBackButtonPressed() ?? false;
             }
 
             if (!modals[modals.Count - 1].SendBackButtonPressed())

@@ -4,6 +4,7 @@
 // its element; nothing is drawn.
 using System;
 using System.ComponentModel;
+using System.Linq;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
@@ -55,8 +56,6 @@ namespace Xamarin.Forms.Platform.Android
 
         AView IVisualElementRenderer.View => this;
 
-        public event EventHandler<ElementChangedEventArgs<TElement>> ElementChanged;
-
         void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TElement)element);
 
         public void SetElement(TElement element)
@@ -79,7 +78,6 @@ namespace Xamarin.Forms.Platform.Android
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
         {
-            ElementChanged?.Invoke(this, e);
         }
 
         protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -105,19 +103,49 @@ namespace Xamarin.Forms.Platform.Android
 
         protected void SetNativeControl(TNativeView control)
         {
-            if (Control != null)
-            {
-                RemoveView(Control);
-            }
-
-            Control = control;
-            AddView(control);
+            RemoveAllViews();
+            AddView(Control = control);
         }
     }
 
     #endregion
 
     #region Entry, Label, Picker
+
+    /// <summary>A renderer whose control is a text view showing a text of the element.</summary>
+    public abstract class TextViewRenderer<TView, TNativeView> : ViewRenderer<TView, TNativeView> where TView : View where TNativeView : TextView
+    {
+        private readonly string[] _textProperties;
+
+        protected TextViewRenderer(Context context, params BindableProperty[] textProperties) : base(context)
+        {
+            _textProperties = textProperties.Select(p => p.PropertyName).ToArray();
+        }
+
+        protected abstract TNativeView CreateNativeControl();
+
+        protected abstract string TextOf(TView element);
+
+        protected override void OnElementChanged(ElementChangedEventArgs<TView> e)
+        {
+            if (Control == null)
+            {
+                SetNativeControl(CreateNativeControl());
+            }
+
+            Control.Text = e.NewElement == null ? null : TextOf(e.NewElement);
+            base.OnElementChanged(e);
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (_textProperties.Contains(e.PropertyName))
+            {
+                Control.Text = TextOf(Element);
+            }
+        }
+    }
 
     public class FormsEditText : EditText
     {
@@ -126,97 +154,38 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    public class EntryRenderer : ViewRenderer<Entry, FormsEditText>
+    public class EntryRenderer : TextViewRenderer<Entry, FormsEditText>
     {
-        public EntryRenderer(Context context) : base(context)
+        public EntryRenderer(Context context) : base(context, Entry.TextProperty)
         {
         }
 
-        protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
-        {
-            if (Control == null)
-            {
-                SetNativeControl(new FormsEditText(Context));
-            }
+        protected override FormsEditText CreateNativeControl() => new FormsEditText(Context);
 
-            Control.Text = e.NewElement?.Text;
-            base.OnElementChanged(e);
-        }
-
-        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            base.OnElementPropertyChanged(sender, e);
-            if (e.PropertyName == Entry.TextProperty.PropertyName)
-            {
-                Control.Text = Element.Text;
-            }
-        }
+        protected override string TextOf(Entry element) => element.Text;
     }
 
-    public class LabelRenderer : ViewRenderer<Label, TextView>
+    public class LabelRenderer : TextViewRenderer<Label, TextView>
     {
-        public LabelRenderer(Context context) : base(context)
+        public LabelRenderer(Context context) : base(context, Label.TextProperty, Label.FormattedTextProperty)
         {
         }
 
-        protected override void OnElementChanged(ElementChangedEventArgs<Label> e)
-        {
-            if (Control == null)
-            {
-                SetNativeControl(new TextView(Context));
-            }
+        protected override TextView CreateNativeControl() => new TextView(Context);
 
-            UpdateText();
-            base.OnElementChanged(e);
-        }
-
-        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            base.OnElementPropertyChanged(sender, e);
-            if (e.PropertyName == Label.TextProperty.PropertyName || e.PropertyName == Label.FormattedTextProperty.PropertyName)
-            {
-                UpdateText();
-            }
-        }
-
-        private void UpdateText()
-        {
-            Control.Text = Element?.FormattedText?.ToString() ?? Element?.Text;
-        }
+        protected override string TextOf(Label element) => element.FormattedText?.ToString() ?? element.Text;
     }
 
-    /// <summary>The legacy picker: an EditText showing the selected item.</summary>
-    public class PickerRenderer : ViewRenderer<Picker, EditText>
+    /// <summary>The legacy picker: an EditText showing the selected item, else the title.</summary>
+    public class PickerRenderer : TextViewRenderer<Picker, EditText>
     {
-        public PickerRenderer(Context context) : base(context)
+        public PickerRenderer(Context context) : base(context, Picker.SelectedIndexProperty, Picker.TitleProperty)
         {
         }
 
-        protected override void OnElementChanged(ElementChangedEventArgs<Picker> e)
-        {
-            if (Control == null)
-            {
-                SetNativeControl(new EditText(Context));
-            }
+        protected override EditText CreateNativeControl() => new EditText(Context);
 
-            UpdateText();
-            base.OnElementChanged(e);
-        }
-
-        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            base.OnElementPropertyChanged(sender, e);
-            if (e.PropertyName == Picker.SelectedIndexProperty.PropertyName || e.PropertyName == Picker.TitleProperty.PropertyName)
-            {
-                UpdateText();
-            }
-        }
-
-        private void UpdateText()
-        {
-            var picker = Element;
-            Control.Text = picker == null ? null : picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : picker.Title;
-        }
+        protected override string TextOf(Picker element) => element.SelectedIndex >= 0 && element.SelectedIndex < element.Items.Count ? element.Items[element.SelectedIndex] : element.Title;
     }
 
     #endregion
