@@ -1,5 +1,5 @@
 // Stand-in for the bellatia mobile web service: turns a remark group's unsigned remarks.xml into the
-// served remarks file (version 1.6.0.6, relative times resolved, signed, encrypted if the group asks). Not the real server.
+// served remarks file (its own version, else 1.6.0.6; relative times resolved, signed, encrypted if the group asks). Not the real server.
 
 using System.Globalization;
 using System.Security.Cryptography;
@@ -38,7 +38,8 @@ namespace MobileService
             doc.DescendantNodes().OfType<XComment>().Remove();
             root.SetAttributeValue("sec", null);
             root.SetAttributeValue("checksum", null);
-            root.SetAttributeValue("version", FileVersion);
+            var fileVersion = (string?)root.Attribute("version") ?? FileVersion;
+            root.SetAttributeValue("version", fileVersion);
 
             var lastUpdate = version.ToString("MMddHHmmss", CultureInfo.InvariantCulture);
             var settings = root.Element("settings") ?? throw new InvalidDataException("remarks.xml has no settings element");
@@ -59,7 +60,7 @@ namespace MobileService
             {
                 var key = Rfc2898DeriveBytes.Pbkdf2(group.Id.ToString(), iv, 1000, HashAlgorithmName.SHA1, 32);
                 var cipher = Encrypt(key, iv, Encoding.UTF8.GetBytes(Serialize(doc)));
-                doc = new XDocument(new XElement(root.Name, new XAttribute("version", FileVersion), new XAttribute("sec", sec), Convert.ToBase64String(cipher)));
+                doc = new XDocument(new XElement(root.Name, new XAttribute("version", fileVersion), new XAttribute("sec", sec), Convert.ToBase64String(cipher)));
             }
             else
             {

@@ -30,7 +30,8 @@ namespace PRIRADEX.bellatia.MobileClient.Tests.Harness
 
         /// <param name="dataFolder">The phone's data folder; a new empty one when null.</param>
         /// <param name="service">A running web service to share; a new one when null.</param>
-        public DeviceSession(string dataFolder = null, DeviceSession service = null, IDictionary<string, string> environment = null)
+        /// <param name="prepare">Runs once the web service is up and before the device starts (e.g. to fill the phone's data folder).</param>
+        public DeviceSession(string dataFolder = null, DeviceSession service = null, IDictionary<string, string> environment = null, Action<DeviceSession> prepare = null)
         {
             DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("bellatia-phone").FullName;
             if (service == null)
@@ -55,6 +56,7 @@ namespace PRIRADEX.bellatia.MobileClient.Tests.Harness
                 ServiceData = service.ServiceData;
             }
 
+            prepare?.Invoke(this);
             var env = new Dictionary<string, string>
             {
                 ["XDG_DATA_HOME"] = DataFolder,

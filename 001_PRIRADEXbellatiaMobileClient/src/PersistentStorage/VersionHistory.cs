@@ -1453,8 +1453,8 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage
                     }
 
                     // Argument order follows the constructor: the affected time comes before the
-                    // read time, and the displayed time comes last.
-                    var statusConfirmationInstance  = new RemarkConfirmation(Guid.NewGuid(), registrationId, remarkId, RemarkFragmentType.StatusUpdate, statusUpdateId, statusConfirmationState, statusConfirmationType, affectedTimestamp, readTimestamp, statusUpdateViewedAt);
+                    // displayed time, and the read time comes last.
+                    var statusConfirmationInstance  = new RemarkConfirmation(Guid.NewGuid(), registrationId, remarkId, RemarkFragmentType.StatusUpdate, statusUpdateId, statusConfirmationState, statusConfirmationType, affectedTimestamp, statusUpdateViewedAt, readTimestamp);
                     await DatabaseFactory.CurrentDatabase().Remarks.Confirmations.AddOrUpdateAsync(statusConfirmationInstance.Id, statusConfirmationInstance, false);
                 }
                 else if (remarkConfirmation.State != ConfirmationState.Disabled && statusUpdateViewedAt != null && statusConfirmation.Type != ConfirmationType.Read)
@@ -1524,7 +1524,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage
                         }
                     }
 
-                    var resolveConfirmationInstance = new RemarkConfirmation(Guid.NewGuid(), registrationId, remarkId, RemarkFragmentType.Resolve, null, resolveConfirmationState, resolveConfirmationType, affectedTimestamp, readTimestamp, resolveMessageViewedAt);
+                    var resolveConfirmationInstance = new RemarkConfirmation(Guid.NewGuid(), registrationId, remarkId, RemarkFragmentType.Resolve, null, resolveConfirmationState, resolveConfirmationType, affectedTimestamp, resolveMessageViewedAt, readTimestamp);
                     await DatabaseFactory.CurrentDatabase().Remarks.Confirmations.AddOrUpdateAsync(resolveConfirmationInstance.Id, resolveConfirmationInstance, false);
                 }
                 else if (remarkConfirmation.State != ConfirmationState.Disabled && resolveMessageViewedAt != null && resolveConfirmation.Type != ConfirmationType.Read)
