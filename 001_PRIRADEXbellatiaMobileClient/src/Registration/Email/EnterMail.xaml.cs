@@ -192,7 +192,16 @@ namespace PRIRADEX.bellatia.MobileClient.Registration.Email
                 if (webserviceResultModel.IsDemoDomain)
                 {
                     // Instant registration, as using the demo domain
-                    await MobileService.ConfirmMailRegistration(this._registrationId.Value, string.Empty);
+                    var confirmationResultModel = await MobileService.ConfirmMailRegistration(this._registrationId.Value, string.Empty);
+
+                    // A refused confirmation stores no remark group, so it is shown like any other
+                    // error instead of completing.
+                    if (confirmationResultModel.HasError)
+                    {
+                        await this.ShowError(confirmationResultModel.ErrorMessage, confirmationResultModel.BlockedOffset);
+                        this.ViewModel.IsLoading = false;
+                        return;
+                    }
 
                     // Complete the registration
                     await RegistrationManager.CompleteRegistration(

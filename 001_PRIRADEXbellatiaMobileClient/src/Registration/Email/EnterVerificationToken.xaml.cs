@@ -118,11 +118,12 @@ namespace PRIRADEX.bellatia.MobileClient.Registration.Email
             }
 
             // Stores the upper-cased code before the call so it is shown again when the page
-            // reappears; the indexer throws if no email registration exists for this id.
+            // reappears, and sends that stored code, as the region step does; the indexer throws
+            // if no email registration exists for this id.
             DatabaseFactory.CurrentDatabase().RemarkGroupRegistrations.EmailRegistrations[_registrationId].VerificationToken = ViewModel.VerificationToken.ToUpper();
             ViewModel.IsLoading = true;
 
-            var webserviceResultModel = await MobileService.ConfirmMailRegistration(_registrationId, ViewModel.VerificationToken);
+            var webserviceResultModel = await MobileService.ConfirmMailRegistration(_registrationId, DatabaseFactory.CurrentDatabase().RemarkGroupRegistrations.EmailRegistrations[_registrationId].VerificationToken);
             if (webserviceResultModel.HasError)
             {
                 await SetVerificationCodeError(webserviceResultModel.ErrorMessage, webserviceResultModel.BlockedOffset);
@@ -135,9 +136,9 @@ namespace PRIRADEX.bellatia.MobileClient.Registration.Email
                 await lblVerifyError.ScaleTo(0, Constants.AnimationSpeed, Easing.SinIn);
             }
 
-            // More than one region needs the user's choice; with one or none the registration is
-            // completed directly.
-            if (webserviceResultModel.Regions.Count() > 1)
+            // A region list (even of one region) needs the user's choice; a completed registration
+            // is completed directly.
+            if (!webserviceResultModel.IsRegistrationCompleted)
             {
                 await Xamarin.Forms.Shell.Current.GoToAsync(Routes.RegionSelectionRoute.GetRelativeRoute(
                     new KeyValuePair<string, string>("registrationId", _registrationId.ToString()),

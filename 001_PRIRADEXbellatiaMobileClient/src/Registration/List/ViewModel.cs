@@ -16,5 +16,16 @@ namespace PRIRADEX.bellatia.MobileClient.Registration.List
             // or removing items in the same list does not.
             set => NotifyIf(!Equals(_registrations, value), () => _registrations = value);
         }
+
+        /// <summary>
+        /// Shows the "Add registration" button; it starts as true, the state the page had while no
+        /// view model held this value.
+        /// </summary>
+        private bool _allowLogout = true;
+        public bool AllowLogout
+        {
+            get => _allowLogout;
+            set => NotifyIf(_allowLogout != value, () => _allowLogout = value);
+        }
     }
 }
