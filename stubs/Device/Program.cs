@@ -42,6 +42,11 @@ namespace PhoneDevice
                 Loop.Invoke(() =>
                 {
                     Android.App.Application.Context ??= new Android.App.Application();
+                    if (File.Exists(StoredRestrictions))
+                    {
+                        RestrictionsManager.SetApplicationRestrictions(ReadRestrictions(File.ReadAllText(StoredRestrictions)));
+                    }
+
                     Launch();
                 });
             }
@@ -265,11 +270,25 @@ namespace PhoneDevice
             return Nothing;
         }
 
-        /// <summary>Managed configuration from a JSON object (booleans, integers, anything else as its text), then the change broadcast to registered receivers.</summary>
+        /// <summary>Where the device keeps the app restrictions between its runs, as Android keeps them for the app.</summary>
+        private static string StoredRestrictions => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "restrictions.json");
+
+        /// <summary>Managed configuration from a JSON file, kept for the next runs, then the change broadcast to registered receivers.</summary>
         private static List<string> Restrictions(string file)
         {
+            var text = File.ReadAllText(file);
+            RestrictionsManager.SetApplicationRestrictions(ReadRestrictions(text));
+            Directory.CreateDirectory(Path.GetDirectoryName(StoredRestrictions));
+            File.WriteAllText(StoredRestrictions, text);
+            Android.App.Application.Context.SendBroadcast(new Intent(Intent.ActionApplicationRestrictionsChanged).AddFlags(ActivityFlags.ReceiverRegisteredOnly));
+            return Nothing;
+        }
+
+        /// <summary>A JSON object as a bundle: booleans, integers, anything else as its text.</summary>
+        private static Bundle ReadRestrictions(string text)
+        {
             var bundle = new Bundle();
-            using (var json = JsonDocument.Parse(File.ReadAllText(file)))
+            using (var json = JsonDocument.Parse(text))
             {
                 foreach (var property in json.RootElement.EnumerateObject())
                 {
@@ -289,9 +308,7 @@ namespace PhoneDevice
                 }
             }
 
-            RestrictionsManager.SetApplicationRestrictions(bundle);
-            Android.App.Application.Context.SendBroadcast(new Intent(Intent.ActionApplicationRestrictionsChanged).AddFlags(ActivityFlags.ReceiverRegisteredOnly));
-            return Nothing;
+            return bundle;
         }
 
         /// <summary>Splits on spaces; "double quotes" keep spaces (also inside key="a b").</summary>

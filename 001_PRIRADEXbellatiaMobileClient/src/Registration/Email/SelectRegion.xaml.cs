@@ -195,7 +195,9 @@ namespace PRIRADEX.bellatia.MobileClient.Registration.Email
             }
             // The chosen region is saved on the email registration before the server call, so it
             // stays set even if the call fails.
-            DatabaseFactory.CurrentDatabase().RemarkGroupRegistrations.EmailRegistrations[_registrationId].Region = selectedRegion.Name;
+            // An Intune registration has no e-mail record to hold it.
+            if (DatabaseFactory.CurrentDatabase().RemarkGroupRegistrations.EmailRegistrations.TryGetValue(_registrationId, out var emailRegistration))
+                emailRegistration.Region = selectedRegion.Name;
 
             //get webservice result
             WebserviceResult result;
