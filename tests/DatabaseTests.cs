@@ -7,6 +7,7 @@ using Xunit;
 
 namespace PRIRADEX.bellatia.MobileClient.Tests
 {
+    [Collection("DatabaseFactory")]
     public class DatabaseTests
     {
         [Fact]
