@@ -137,6 +137,8 @@ namespace PhoneDevice
                     return Act(toggle ?? throw new InvalidOperationException("no check box or switch beside " + argument), toggle.Tap);
                 case "back":
                     return Back();
+                case "pull":
+                    return Pull();
                 case "home":
                     if (_foreground)
                     {
@@ -245,6 +247,16 @@ namespace PhoneDevice
             Run("home", "");
             _activity.PerformDestroy();
             return new List<string> { "finished" };
+        }
+
+        /// <summary>Pull-to-refresh: the finger drags the shown list down, and its swipe-refresh layout tells the list.</summary>
+        private static List<string> Pull()
+        {
+            ReadScreen();
+            var list = ((Forms.IElementController)FormsPlatform.Current.CurrentPage).Descendants().OfType<Forms.ListView>()
+                .FirstOrDefault(l => l.IsPullToRefreshEnabled && l.IsEnabled && FormsPlatform.IsVisible(l)) ?? throw new InvalidOperationException("no list on the screen can be pulled to refresh");
+            ((Forms.IListViewController)list).SendRefreshing();
+            return Nothing;
         }
 
         /// <summary>Back to the app: the stopped activity restarts, a destroyed one is launched anew.</summary>

@@ -3,8 +3,9 @@
 // followed down through Shell, NavigationPage, TabbedPage and FlyoutPage), makes Shell content pages,
 // sends Appearing/Disappearing as pages come and go, enables them so that DisplayAlert and
 // DisplayActionSheet arrive here, creates a renderer for each element of the shown page and lays the
-// page out on a phone-sized screen. The device program calls Update after each piece of work on its
-// main loop, answers dialogs with Answer and presses Back through the activity.
+// page out on a phone-sized screen; the rows of its visible lists get ItemAppearing as they are bound.
+// The device program calls Update after each piece of work on its main loop, answers dialogs with
+// Answer and presses Back through the activity.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +24,7 @@ namespace Xamarin.Forms.Platform.Android
         private readonly List<Page> _shown = new List<Page>();
         private readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> _renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
         private readonly HashSet<Element> _watched = new HashSet<Element>();
+        private readonly ConditionalWeakTable<Cell, object> _rowsShown = new ConditionalWeakTable<Cell, object>();
         private bool _treeChanged = true;
 
         public FormsPlatform(Context context, Application application)
@@ -118,6 +120,11 @@ namespace Xamarin.Forms.Platform.Android
                 _treeChanged = false;
                 Realize(CurrentPage);
             }
+
+            if (CurrentPage != null)
+            {
+                ShowRows(CurrentPage);
+            }
         }
 
         private List<Page> ComputeShownPages()
@@ -181,6 +188,41 @@ namespace Xamarin.Forms.Platform.Android
 
             var screen = Device.Info.ScaledScreenSize;
             page.Layout(new Rectangle(0, 0, screen.Width, screen.Height));
+        }
+
+        /// <summary>
+        /// A list's rows come into view as a phone's list adapter binds them: each row (templated
+        /// cell) of a visible list gets ItemAppearing once; a new items source brings new rows.
+        /// </summary>
+        private void ShowRows(Page page)
+        {
+            foreach (var list in ((IElementController)page).Descendants().OfType<ListView>().Where(IsVisible))
+            {
+                var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                for (var i = 0; i < rows.Count; i++)
+                {
+                    var row = rows[i];
+                    if (!_rowsShown.TryGetValue(row, out _))
+                    {
+                        _rowsShown.Add(row, null);
+                        list.SendCellAppearing(row);
+                    }
+                }
+            }
+        }
+
+        /// <summary>Shown when it and every element holding it are visible.</summary>
+        public static bool IsVisible(Element element)
+        {
+            for (var current = element; current != null; current = current.Parent)
+            {
+                if (current is VisualElement { IsVisible: false })
+                {
+                    return false;
+                }
+            }
+
+            return true;
         }
 
         #endregion

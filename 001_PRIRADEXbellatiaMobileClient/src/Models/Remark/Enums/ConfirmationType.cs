@@ -8,8 +8,8 @@ namespace PRIRADEX.bellatia.MobileClient.Models.Remark.Enums {
 	[Flags]
 	public enum ConfirmationType {
 		None = 0,
-		Read = 1,
+		Read = 4,
 		Displayed = 2,
-		Affected = 4
+		Affected = 1
 	}
 }
