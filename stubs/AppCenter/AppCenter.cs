@@ -1,6 +1,7 @@
 // Stand-in for Microsoft App Center (AppCenter and Crashes). Not the real library.
 // Crash reporting is not rebuilt: nothing is sent anywhere. Crashes keeps every error it is asked
-// to track while it is enabled, in TrackedErrors, so that the device program can show them.
+// to track while it is enabled, in TrackedErrors, so that the device program can show them and
+// whether it is enabled.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -40,6 +41,11 @@ namespace Microsoft.AppCenter.Crashes
         {
             _enabled = enabled;
             return Task.CompletedTask;
+        }
+
+        public static Task<bool> IsEnabledAsync()
+        {
+            return Task.FromResult(_enabled);
         }
     }
 }

@@ -15,6 +15,7 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Firebase.Messaging;
+using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Android;
 using Forms = Xamarin.Forms;
@@ -128,10 +129,14 @@ namespace PhoneDevice
                     return ReadScreen().Lines.ToList();
                 case "tap":
                     return Tap(Required(argument, "tap TEXT"));
+                case "swipe":
+                    return Swipe(Required(argument, "swipe TEXT"));
                 case "type":
                     return Fill("type FIELD TEXT", argument, "entry", (field, text) => ((Forms.IElementController)field).SetValueFromRenderer(Forms.InputView.TextProperty, text));
                 case "pick":
                     return Fill("pick FIELD ITEM", argument, "picker", Pick);
+                case "slide":
+                    return Fill("slide FIELD VALUE", argument, "slider", (field, value) => ((Forms.IElementController)field).SetValueFromRenderer(Forms.Slider.ValueProperty, double.Parse(value, System.Globalization.CultureInfo.InvariantCulture)));
                 case "check":
                     var toggle = Screen.Find(ReadScreen().AllItems.Where(i => i.Kind == "checkbox" || i.Kind == "switch"), Required(argument, "check TEXT"), i => new[] { i.Text, i.Name });
                     return Act(toggle ?? throw new InvalidOperationException("no check box or switch beside " + argument), toggle.Tap);
@@ -161,6 +166,13 @@ namespace PhoneDevice
                     return AlarmManager.Ring(argument != "all").Select(a => "fired: " + a).ToList();
                 case "notifications":
                     return NotificationManager.Posted.Select(p => $"notification: {p.Id} {p.Notification.ContentTitle} | {p.Notification.ContentText}").ToList();
+                case "opened":
+                    return Launcher.OpenedUris.Select(u => "opened: " + u).ToList();
+                case "activities":
+                    return Context.StartedActivities.Select(i => ("activity: " + i).ReplaceLineEndings(" ")).ToList();
+                case "crashes":
+                    return Crashes.TrackedErrors.Select(e => $"tracked: {e.Exception.GetType().Name} {e.Exception.Message} {string.Join(" ", (e.Properties ?? new Dictionary<string, string>()).Select(p => p.Key + "=" + p.Value))}".ReplaceLineEndings(" "))
+                        .Prepend("crash reporting: " + (Crashes.IsEnabledAsync().Result ? "on" : "off")).ToList();
                 case "token":
                     return Delivered(FirebaseMessagingService.DeliverNewToken(Required(argument, "token T")));
                 case "push":
@@ -200,6 +212,23 @@ namespace PhoneDevice
             var part = Screen.Find(item.Parts.SelectMany(p => p.Parts.Prepend(p)).Where(p => p.Tap != null && p.Kind != "row"), text, p => p.Texts);
             var target = part ?? item;
             return Act(target, target.Tap ?? throw new InvalidOperationException($"{item.Kind} {text} cannot be tapped"));
+        }
+
+        /// <summary>Swipes left across the item showing TEXT: the nearest view, the item itself or one holding it, that has a left swipe gesture recognizer.</summary>
+        private static List<string> Swipe(string text)
+        {
+            var item = Screen.Find(ReadScreen().Items, text, i => i.Texts) ?? throw new InvalidOperationException("nothing on the screen shows " + text);
+            for (var current = (item.Element as Forms.ViewCell)?.View ?? item.Element; current != null && !(current is Forms.Page); current = current.Parent)
+            {
+                var recognizers = (current as Forms.View)?.GestureRecognizers.OfType<Forms.SwipeGestureRecognizer>().Where(r => r.Direction.HasFlag(Forms.SwipeDirection.Left)).ToList();
+                if (recognizers?.Count > 0)
+                {
+                    var view = (Forms.View)current;
+                    return Act(item, () => recognizers.ForEach(r => r.SendSwiped(view, Forms.SwipeDirection.Left)));
+                }
+            }
+
+            throw new InvalidOperationException($"{item.Kind} {text} cannot be swiped");
         }
 
         /// <summary>FIELD is the longest leading run of words (or a quoted string) naming a field by placeholder, title or name; the rest is the value.</summary>

@@ -175,6 +175,12 @@ namespace PhoneDevice
                     var title = string.IsNullOrEmpty(picker.Title) ? name : picker.Title;
                     Add("picker", title, $"picker: {title}: {selected} [{string.Join(" | ", picker.Items)}]", picker, null, name, into);
                     return;
+                case Slider slider:
+                    Add("slider", Beside(slider), $"slider: {Beside(slider)}: {slider.Value}{Disabled(slider.IsEnabled)}", slider, null, name, into);
+                    return;
+                case BoxView box:
+                    Add("box", name, "box: " + box.Color.ToHex(), box, null, name, into);
+                    return;
                 case ListView list:
                     WalkList(list, into);
                     return;
@@ -251,7 +257,7 @@ namespace PhoneDevice
             return null;
         }
 
-        /// <summary>The label beside a check box or switch: in the same layout (same grid row first), else one level up.</summary>
+        /// <summary>The label beside a check box, switch or slider: in the same layout (same grid row first), else one level up.</summary>
         private static string Beside(View view)
         {
             for (Element child = view, parent = view.Parent; parent != null && !(parent is Page); child = parent, parent = parent.Parent)

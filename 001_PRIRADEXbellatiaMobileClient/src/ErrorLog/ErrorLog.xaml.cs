@@ -76,9 +76,9 @@ namespace PRIRADEX.bellatia.MobileClient.ErrorLog
             ViewModel.LogEntries = GetErrorLog();
         }
 
-        private void ClearLogEntries()
+        private async void ClearLogEntries()
         {
-            DatabaseFactory.CurrentDatabase().ErrorLog.Clear();
+            await DatabaseFactory.CurrentDatabase().ErrorLog.Items.ClearAsync(false);
             ReloadLogEntries();
         }
 

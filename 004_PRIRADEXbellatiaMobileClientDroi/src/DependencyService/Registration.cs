@@ -27,9 +27,6 @@ namespace PRIRADEX.bellatia.MobileClient.Droid.Service.DependencyService
             if (DatabaseFactory.CurrentDatabase().RemarkGroupRegistrations.IntuneRegistrations.Any())
                 registrationTypes |= RegistrationTypes.AzureAd;
 
-            if (GlobalVariables.HasManagedConfiguration)
-                registrationTypes |= RegistrationTypes.ManagedConfiguration;
-
             return registrationTypes;
         }
     }

@@ -40,6 +40,7 @@ namespace PRIRADEX.bellatia.MobileClient.Settings.Notifications
                 ViewModel = new ViewModel
                 {
                     VibrationEnabled = useVibration,
+                    CanChangeVibration = true,
                     SoundEnabled = DatabaseFactory.CurrentDatabase().Notifications.Settings.UseSound,
                     CanChangeSound = !DeviceFactory.IsIos || useVibration,
                     CanChangeLight = DeviceFactory.IsAndroid

@@ -11,6 +11,7 @@ namespace PRIRADEX.bellatia.MobileClient.Settings.Notifications
     {
         private bool _vibrationEnabled;
         private bool _soundEnabled;
+        private bool _canChangeVibration;
         private bool _canChangeSound;
         private bool _canChangeLight;
 
@@ -26,6 +27,12 @@ namespace PRIRADEX.bellatia.MobileClient.Settings.Notifications
         {
             get => _soundEnabled;
             set => NotifyIf(_soundEnabled != value, () => _soundEnabled = value, nameof(SoundEnabled));
+        }
+
+        public bool CanChangeVibration
+        {
+            get => _canChangeVibration;
+            set => NotifyIf(_canChangeVibration != value, () => _canChangeVibration = value, nameof(CanChangeVibration));
         }
 
         public bool CanChangeSound
