@@ -15,6 +15,7 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Firebase.Messaging;
+using WindowsAzure.Messaging;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Android;
 using Forms = Xamarin.Forms;
@@ -153,14 +154,19 @@ namespace PhoneDevice
                     Connectivity.SetNetworkAccess(command == "online" ? NetworkAccess.Internet : NetworkAccess.None);
                     return Nothing;
                 case "boot":
+                    AlarmManager.Reboot();
                     Android.App.Application.Context.SendBroadcast(new Intent(Intent.ActionBootCompleted));
                     return Nothing;
+                case "broadcast":
+                    return Broadcast(Required(argument, "broadcast ACTION [key=value ...]"));
                 case "alarms":
                     return AlarmManager.Alarms.Select(a => "alarm: " + a).ToList();
                 case "fire":
                     return AlarmManager.Ring(argument != "all").Select(a => "fired: " + a).ToList();
                 case "notifications":
                     return NotificationManager.Posted.Select(p => $"notification: {p.Id} {p.Notification.ContentTitle} | {p.Notification.ContentText}").ToList();
+                case "hub":
+                    return NotificationHub.Registrations.Select(r => $"registration: {r.RegistrationId} {r}").ToList();
                 case "token":
                     return Delivered(FirebaseMessagingService.DeliverNewToken(Required(argument, "token T")));
                 case "push":
@@ -291,6 +297,28 @@ namespace PhoneDevice
 
             RestrictionsManager.SetApplicationRestrictions(bundle);
             Android.App.Application.Context.SendBroadcast(new Intent(Intent.ActionApplicationRestrictionsChanged).AddFlags(ActivityFlags.ReceiverRegisteredOnly));
+            return Nothing;
+        }
+
+        /// <summary>An intent with the given action and extras (whole numbers as int, anything else as text) sent to the matching receivers, as `am broadcast` does.</summary>
+        private static List<string> Broadcast(string argument)
+        {
+            var words = Words(argument);
+            var intent = new Intent(words[0]);
+            foreach (var pair in words.Skip(1).Select(w => w.Split('=', 2)))
+            {
+                var value = pair.Length > 1 ? pair[1] : "";
+                if (int.TryParse(value, out var number))
+                {
+                    intent.PutExtra(pair[0], number);
+                }
+                else
+                {
+                    intent.PutExtra(pair[0], value);
+                }
+            }
+
+            Android.App.Application.Context.SendBroadcast(intent);
             return Nothing;
         }
 

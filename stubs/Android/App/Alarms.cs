@@ -218,6 +218,15 @@ namespace Android.App
             }
         }
 
+        /// <summary>Host: a reboot drops every alarm set, as Android does.</summary>
+        public static void Reboot()
+        {
+            lock (Pending)
+            {
+                Pending.Clear();
+            }
+        }
+
         /// <summary>
         /// Host: rings the alarms whose time has come (or all of them): each is removed and its
         /// pending intent sent, on the calling thread. Returns the alarms rung.
