@@ -16,6 +16,7 @@ using Android.Content;
 using Android.OS;
 using Firebase.Messaging;
 using Microsoft.AppCenter.Crashes;
+using WindowsAzure.Messaging;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Android;
 using Forms = Xamarin.Forms;
@@ -165,8 +166,11 @@ namespace PhoneDevice
                     Connectivity.SetNetworkAccess(command == "online" ? NetworkAccess.Internet : NetworkAccess.None);
                     return Nothing;
                 case "boot":
+                    AlarmManager.Reboot();
                     Android.App.Application.Context.SendBroadcast(new Intent(Intent.ActionBootCompleted));
                     return Nothing;
+                case "broadcast":
+                    return Broadcast(Required(argument, "broadcast ACTION [key=value ...]"));
                 case "alarms":
                     return AlarmManager.Alarms.Select(a => "alarm: " + a).ToList();
                 case "fire":
@@ -180,6 +184,8 @@ namespace PhoneDevice
                 case "crashes":
                     return Crashes.TrackedErrors.Select(e => $"tracked: {e.Exception.GetType().Name} {e.Exception.Message} {string.Join(" ", (e.Properties ?? new Dictionary<string, string>()).Select(p => p.Key + "=" + p.Value))}".ReplaceLineEndings(" "))
                         .Prepend("crash reporting: " + (Crashes.IsEnabledAsync().Result ? "on" : "off")).ToList();
+                case "hub":
+                    return NotificationHub.Registrations.Select(r => $"registration: {r.RegistrationId} {r}").ToList();
                 case "token":
                     return Delivered(FirebaseMessagingService.DeliverNewToken(Required(argument, "token T")));
                 case "push":
@@ -350,6 +356,28 @@ namespace PhoneDevice
             }
 
             return bundle;
+        }
+
+        /// <summary>An intent with the given action and extras (whole numbers as int, anything else as text) sent to the matching receivers, as `am broadcast` does.</summary>
+        private static List<string> Broadcast(string argument)
+        {
+            var words = Words(argument);
+            var intent = new Intent(words[0]);
+            foreach (var pair in words.Skip(1).Select(w => w.Split('=', 2)))
+            {
+                var value = pair.Length > 1 ? pair[1] : "";
+                if (int.TryParse(value, out var number))
+                {
+                    intent.PutExtra(pair[0], number);
+                }
+                else
+                {
+                    intent.PutExtra(pair[0], value);
+                }
+            }
+
+            Android.App.Application.Context.SendBroadcast(intent);
+            return Nothing;
         }
 
         /// <summary>Splits on spaces; "double quotes" keep spaces (also inside key="a b").</summary>
