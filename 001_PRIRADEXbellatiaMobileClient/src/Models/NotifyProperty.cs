@@ -60,7 +60,8 @@ namespace PRIRADEX.bellatia.MobileClient.Models
                 // dependent.
                 var attributes = runtimeProperty.GetCustomAttributes<DependsOnPropertyAttribute>();
 
-                EssentialsFactory.CurrentEssentials().BeginInvokeOnMainThread(() =>
+                // Registered at once: a change raised before a deferred registration ran would
+                // not reach its dependents (a load finished early left the loading indicator on).
                 {
                     foreach (string dependentProperty in attributes.Where(dependsAttr => dependsAttr != null).Select(dependsAttr => dependsAttr.Dependence))
                     {
@@ -80,7 +81,7 @@ namespace PRIRADEX.bellatia.MobileClient.Models
                         }
                         
                     }
-                });
+                }
             }
         }
 
