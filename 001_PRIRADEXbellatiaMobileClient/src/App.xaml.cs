@@ -129,7 +129,7 @@ namespace PRIRADEX.bellatia.MobileClient
                 //---------------------------------------------------------------
                 // Load remarks for all registered devices
                 //---------------------------------------------------------------
-                await RemarksManager.LoadRemarks();
+                await RemarksManager.LoadRemarks(false, false);
                 //---------------------------------------------------------------
                 // Update registrations stored with an outdated app version
                 //---------------------------------------------------------------

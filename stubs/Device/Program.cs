@@ -126,6 +126,9 @@ namespace PhoneDevice
             {
                 case "screen":
                     return ReadScreen().Lines.ToList();
+                case "row":
+                    var row = Screen.Find(ReadScreen().Items.Where(i => i.Kind == "row"), Required(argument, "row TEXT"), i => i.Texts) ?? throw new InvalidOperationException("no list row shows " + argument);
+                    return row.Parts.SelectMany(p => p.Parts.Prepend(p)).Select(p => "  " + (p.Line ?? p.Kind + ": " + p.Text).ReplaceLineEndings(" ")).Prepend(row.Line.ReplaceLineEndings(" ")).ToList();
                 case "tap":
                     return Tap(Required(argument, "tap TEXT"));
                 case "type":

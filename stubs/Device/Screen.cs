@@ -185,6 +185,10 @@ namespace PhoneDevice
                     var image = name ?? Describe((view as Image)?.Source);
                     Add("image", image, "image: " + image, view, GestureTap(view), name, into);
                     return;
+                case FFImageLoading.Forms.CachedImage cached when into != Items:
+                    // Within a list row an image is a part by its file: shown by "row", not in the row's line.
+                    Add("image", null, "image: " + ((cached.Source as FFImageLoading.Svg.Forms.SvgImageSource)?.File ?? Describe(cached.Source)), cached, null, name, into);
+                    return;
             }
 
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())

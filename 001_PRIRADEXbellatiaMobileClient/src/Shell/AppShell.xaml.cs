@@ -64,7 +64,7 @@ namespace PRIRADEX.bellatia.MobileClient.Shell
 					return;
 				}
 			}
-			else if (e.Current.Location.OriginalString == CategoriesRoute && e.Target.Location.OriginalString != CategoriesRoute)
+			else if (e.Current.Location.OriginalString.StartsWith(CategoriesRoute) && !e.Target.Location.OriginalString.StartsWith(CategoriesRoute))
 			{
 				DatabaseFactory.CurrentDatabase().Remarks.UpdateRemarksConfirmationStatus();
 
