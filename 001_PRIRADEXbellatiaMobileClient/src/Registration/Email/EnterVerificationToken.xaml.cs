@@ -120,10 +120,11 @@ namespace PRIRADEX.bellatia.MobileClient.Registration.Email
             // Stores the upper-cased code before the call so it is shown again when the page
             // reappears, and sends that stored code, as the region step does; the indexer throws
             // if no email registration exists for this id.
-            DatabaseFactory.CurrentDatabase().RemarkGroupRegistrations.EmailRegistrations[_registrationId].VerificationToken = ViewModel.VerificationToken.ToUpper();
+            var verificationToken = ViewModel.VerificationToken.ToUpper();
+            DatabaseFactory.CurrentDatabase().RemarkGroupRegistrations.EmailRegistrations[_registrationId].VerificationToken = verificationToken;
             ViewModel.IsLoading = true;
 
-            var webserviceResultModel = await MobileService.ConfirmMailRegistration(_registrationId, DatabaseFactory.CurrentDatabase().RemarkGroupRegistrations.EmailRegistrations[_registrationId].VerificationToken);
+            var webserviceResultModel = await MobileService.ConfirmMailRegistration(_registrationId, verificationToken);
             if (webserviceResultModel.HasError)
             {
                 await SetVerificationCodeError(webserviceResultModel.ErrorMessage, webserviceResultModel.BlockedOffset);
