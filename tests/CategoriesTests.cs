@@ -93,7 +93,7 @@ namespace PRIRADEX.bellatia.MobileClient.Tests
 
             // The status bar entry opens the page, which shows the new category as NEW; seen, the entry goes.
             phone.Do("tap New categories of information are available");
-            Assert.Contains("route: //categories/categories", phone.Screen());
+            Assert.Contains("route: //categories", phone.Screen());
             Assert.Contains("  image: resource://PRIRADEX.bellatia.MobileClient.Images.new.svg", phone.Do("row Imaging"));
             Assert.DoesNotContain(phone.Do("row Network"), l => l.Contains("image:"));
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using PRIRADEX.bellatia.MobileClient.Tests.Harness;
@@ -102,6 +103,32 @@ namespace PRIRADEX.bellatia.MobileClient.Tests
             phone.Do("tap Refresh");
             Assert.Equal(NorthCounts, WaitForCounts(phone, NorthCounts));
             Assert.DoesNotContain("label: Please update the app", phone.Screen());
+        }
+
+        [Fact]
+        public void DashboardPullLoadsNewRemarksAndBackLeavesTheAppOnlyFromTheDashboard()
+        {
+            using var phone = new DeviceSession();
+            Register(phone, "NORTH-WARD3");
+            Assert.Equal(NorthCounts, WaitForCounts(phone, NorthCounts));
+            Assert.Contains("route: //dashboard", phone.Screen());
+
+            // A copy of the active remark 1111 under a new id is added to the service's file meanwhile.
+            var file = Path.Combine(phone.ServiceData, "remarkgroups", "5b1d0c7e-0000-4000-8000-000000000001", "remarks.xml");
+            var text = File.ReadAllText(file);
+            var remark = text.Substring(text.IndexOf("<remark id=\"1111"), text.IndexOf("</remark>") - text.IndexOf("<remark id=\"1111"));
+            File.WriteAllText(file, text.Replace("<remarks>", "<remarks>" + remark.Replace("11111111-", "12121212-").Replace("22222222-", "23232323-") + "</remark>"));
+            phone.Do("pull");
+            const string counts = "Active / ongoing 2 | Not opened 3 | Upcoming 0 | Expired 1 | Past 0";
+            Assert.Equal(counts, WaitForCounts(phone, counts));
+
+            foreach (var page in new[] { "Settings", "About", "Registrations", "Categories" })
+            {
+                phone.Do("tap " + page);
+                phone.Do("back");
+                Assert.Contains("route: //dashboard", phone.Screen());
+            }
+            Assert.Equal(new[] { "finished" }, phone.Do("back"));
         }
 
         private static void OpenCodePage(DeviceSession phone)

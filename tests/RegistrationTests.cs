@@ -44,7 +44,7 @@ namespace PRIRADEX.bellatia.MobileClient.Tests
             phone.Do("pick Region South");
             phone.Do("tap Confirm");
             phone.Do("wait Active / ongoing");
-            Assert.Contains("route: //dashboard/dashboard", phone.Screen());
+            Assert.Contains("route: //dashboard", phone.Screen());
             Assert.Contains("REGISTERED", phone.ServiceConsole);
             Assert.Contains("-> remark group South", phone.ServiceConsole);
         }
@@ -81,7 +81,7 @@ namespace PRIRADEX.bellatia.MobileClient.Tests
 
             Unregister(phone);
             phone.Do("wait row:");
-            Assert.Contains("route: //registrations/registrations", phone.Screen());
+            Assert.Contains("route: //registrations", phone.Screen());
             Assert.Single(phone.Screen(), line => line.StartsWith("row:"));
 
             phone.Do("tap South laboratory");

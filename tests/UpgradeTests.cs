@@ -30,7 +30,7 @@ namespace PRIRADEX.bellatia.MobileClient.Tests
                        $"[{{\"Id\":\"{Network}\",\"IsForced\":false}}]")))
             {
                 phone.Do("wait Expired");
-                Assert.Contains("route: //dashboard/dashboard", phone.Screen());
+                Assert.Contains("route: //dashboard", phone.Screen());
 
                 phone.Do("tap Registrations");
                 Assert.Contains(phone.Screen(), line => line.StartsWith("row: North (clinic.example) | Registration ID: 9A0C1E9A | Method: Email"));
@@ -88,11 +88,13 @@ namespace PRIRADEX.bellatia.MobileClient.Tests
             Assert.Contains(phone.Screen(), line => line.StartsWith("alert message: Please go to the App Store or Play Store and update this app."));
             phone.Do("tap Cancel");
 
-            SetFileVersion(phone, "1.6.0.6");
+            // An older listed version is taken through the stylesheets of the later versions.
+            SetFileVersion(phone, "1.0.0.0");
             phone.Do("tap Refresh");
             phone.Do("tap Active / ongoing");
             phone.Do("wait Scheduled maintenance");
             Assert.DoesNotContain("label: Please update the app", phone.Screen());
+            Assert.DoesNotContain(phone.Do("crashes"), line => line.Contains("56F9") || line.Contains("C500"));
         }
 
         [Fact]

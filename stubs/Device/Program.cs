@@ -292,11 +292,22 @@ namespace PhoneDevice
             return new List<string> { "finished" };
         }
 
-        /// <summary>Pull-to-refresh: the finger drags the shown list down, and its swipe-refresh layout tells the list.</summary>
+        /// <summary>
+        /// Pull-to-refresh: the finger drags the shown list down, and its swipe-refresh layout tells the list;
+        /// a shown RefreshView (the dashboard's) starts refreshing, which runs its command.
+        /// </summary>
         private static List<string> Pull()
         {
             ReadScreen();
-            var list = ((Forms.IElementController)FormsPlatform.Current.CurrentPage).Descendants().OfType<Forms.ListView>()
+            var views = ((Forms.IElementController)FormsPlatform.Current.CurrentPage).Descendants().ToList();
+            var refreshView = views.OfType<Forms.RefreshView>().FirstOrDefault(r => r.IsEnabled && FormsPlatform.IsVisible(r));
+            if (refreshView != null)
+            {
+                refreshView.IsRefreshing = true;
+                return Nothing;
+            }
+
+            var list = views.OfType<Forms.ListView>()
                 .FirstOrDefault(l => l.IsPullToRefreshEnabled && l.IsEnabled && FormsPlatform.IsVisible(l)) ?? throw new InvalidOperationException("no list on the screen can be pulled to refresh");
             ((Forms.IListViewController)list).SendRefreshing();
             return Nothing;
