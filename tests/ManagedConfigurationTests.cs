@@ -122,6 +122,44 @@ namespace PRIRADEX.bellatia.MobileClient.Tests
             signedIn.Do("wait page: Registrations");
             Assert.Contains("by managed nurse@clinic.example, region South", phone.ServiceConsole);
         }
+
+        [Fact]
+        public void IntuneRegistrationReadsTheRemarkGroupAndEmailFromTheDirectoryUser()
+        {
+            // No remark group and no address: both come from the signed-in user's directory attributes.
+            var restrictions = "{\"mdmApplicationId\":\"66666666-2222-3333-4444-555555555555\",\"mdmRedirectUri\":\"msauth://app/redirect\"," +
+                               "\"adEmail\":\"mail\",\"adRemarkgroup\":\"extension_bellatia_remarkGroup\"}";
+            DeviceSession SignIn(DeviceSession service, string account)
+            {
+                var phone = new DeviceSession(service: service, environment: new Dictionary<string, string> { ["BELLATIA_SIGNIN_ACCOUNT"] = account });
+                Restrict(phone, restrictions);
+                phone.Do("tap Let's go");
+                phone.Do("tap Microsoft Intune");
+                return phone;
+            }
+
+            using var service = new DeviceSession();
+            using (var unknown = SignIn(service, "nobody@clinic.example"))
+            {
+                unknown.Do("wait page: ErrorView");
+                Assert.Contains(unknown.Screen(), l => l.StartsWith("label: Active directory error"));
+            }
+
+            // A remark group attribute (group East) registers through E9.
+            using (var lead = SignIn(service, "ward.lead@clinic.example"))
+            {
+                lead.Do("wait route: //dashboard");
+                Assert.Contains("by managed ward.lead@clinic.example, region East -> remark group East", service.ServiceConsole);
+            }
+
+            // The e-mail attribute alone goes through E8 and the choice of its domain's regions.
+            using var ana = SignIn(service, "ana.lopez@clinic.example");
+            ana.Do("wait page: SelectRegion");
+            ana.Do("pick Region South");
+            ana.Do("tap Confirm");
+            ana.Do("wait route: //dashboard");
+            Assert.Contains("by managed ana.lopez@clinic.example, region South", service.ServiceConsole);
+        }
     }
 
     /// <summary>The parsing rules of the shared library, on a database of its own.</summary>

@@ -24,7 +24,7 @@ namespace PRIRADEX.bellatia.MobileClient.AzureAd
 
                 try
                 {
-                    resp = await httpClient.GetAsync($"{Constants.GraphResourceUri}/me?api-version={Constants.ApiVersion}");
+                    resp = await httpClient.GetAsync($"{Constants.DirectoryUrl}/me?api-version={Constants.ApiVersion}");
                 }
                 catch (Exception e)
                 {

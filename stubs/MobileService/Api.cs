@@ -440,7 +440,7 @@ namespace MobileService
 
         private static string? Str(JsonNode? node, string name) => Get(node, name) is JsonValue v ? v.ToString() : null;
 
-        private static void Log(string kind, string text) => Console.WriteLine($"{DateTime.Now:HH:mm:ss} {kind,-13} {text}");
+        internal static void Log(string kind, string text) => Console.WriteLine($"{DateTime.Now:HH:mm:ss} {kind,-13} {text}");
 
         #endregion
     }

@@ -19,6 +19,7 @@ app.Use(async (context, next) =>
     Console.WriteLine($"{DateTime.Now:HH:mm:ss} {"HTTP",-13} {context.Request.Method} {context.Request.Path} -> {context.Response.StatusCode}");
 });
 new Api(data).Map(app);
+new UserDirectory(data).Map(app);
 
 Console.WriteLine($"Mobile service stand-in: data folder {data.Folder}: {config.RemarkGroups.Count} remark groups, "
     + $"{config.Codes.Count} codes, {config.Domains.Count} e-mail domains; mails also go to {Path.Combine(data.Folder, "outbox.txt")}");

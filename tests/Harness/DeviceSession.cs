@@ -60,7 +60,8 @@ namespace PRIRADEX.bellatia.MobileClient.Tests.Harness
             var env = new Dictionary<string, string>
             {
                 ["XDG_DATA_HOME"] = DataFolder,
-                ["BELLATIA_WEBSERVICE_URL"] = ServiceUrl + "/api/v2/"
+                ["BELLATIA_WEBSERVICE_URL"] = ServiceUrl + "/api/v2/",
+                ["BELLATIA_DIRECTORY_URL"] = ServiceUrl
             };
             foreach (var pair in environment ?? new Dictionary<string, string>())
                 env[pair.Key] = pair.Value;
