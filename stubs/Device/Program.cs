@@ -294,7 +294,7 @@ namespace PhoneDevice
 
         /// <summary>
         /// Pull-to-refresh: the finger drags the shown list down, and its swipe-refresh layout tells the list;
-        /// a shown RefreshView (the dashboard's) starts refreshing, which runs its command.
+        /// a shown RefreshView (the dashboard's) starts refreshing, which raises its Refreshing event and runs its command.
         /// </summary>
         private static List<string> Pull()
         {
