@@ -3,6 +3,7 @@
 // token that the sign-in stand-in issued, and that user's object is served from directory.json in the data
 // folder. Not the real directory.
 
+using System.Buffers.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -55,10 +56,9 @@ namespace MobileService
             {
                 return null;
             }
-            var payload = parts[1].Replace('-', '+').Replace('_', '/');
             try
             {
-                return (string?)JsonNode.Parse(Convert.FromBase64String(payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '=')))?["upn"];
+                return (string?)JsonNode.Parse(Base64Url.DecodeFromChars(parts[1]))?["upn"];
             }
             catch (Exception e) when (e is FormatException or JsonException or InvalidOperationException)
             {
