@@ -116,7 +116,8 @@ namespace PRIRADEX.bellatia.MobileClient.Tests
             // A copy of the active remark 1111 under a new id is added to the service's file meanwhile.
             var file = Path.Combine(phone.ServiceData, "remarkgroups", "5b1d0c7e-0000-4000-8000-000000000001", "remarks.xml");
             var text = File.ReadAllText(file);
-            var remark = text.Substring(text.IndexOf("<remark id=\"1111"), text.IndexOf("</remark>") - text.IndexOf("<remark id=\"1111"));
+            var start = text.IndexOf("<remark id=\"1111");
+            var remark = text.Substring(start, text.IndexOf("</remark>") - start);
             File.WriteAllText(file, text.Replace("<remarks>", "<remarks>" + remark.Replace("11111111-", "12121212-").Replace("22222222-", "23232323-") + "</remark>"));
             phone.Do("pull");
             const string counts = "Active / ongoing 2 | Not opened 3 | Upcoming 0 | Expired 1 | Past 0";
