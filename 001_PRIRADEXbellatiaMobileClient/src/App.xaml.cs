@@ -113,7 +113,7 @@ namespace PRIRADEX.bellatia.MobileClient
 
             // The startup work runs unawaited so OnStart returns without waiting for network
             // calls; the steps inside still run in sequence.
-            new Task(async () =>
+            new Task<Task>(async () =>
             {
                 // On iOS, push registration is skipped here.
                 if (!DeviceFactory.IsIos)
