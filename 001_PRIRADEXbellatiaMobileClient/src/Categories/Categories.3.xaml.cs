@@ -7,7 +7,7 @@ namespace PRIRADEX.bellatia.MobileClient.Categories
 {
     public partial class Categories : ContentPage
     {
-        public ViewModel ViewModel { get; set; }
+        public ViewModel ViewModel { get => (ViewModel)GetValue(ViewModelProperty); set => SetValue(ViewModelProperty, value); }
         /// <summary>
         /// Bindings to "ViewModel" default to two-way, and the value starts as null until one is
         /// supplied.
