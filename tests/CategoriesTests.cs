@@ -3,6 +3,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using PRIRADEX.bellatia.MobileClient.Categories;
+using PRIRADEX.bellatia.MobileClient.PersistentStorage;
+using PRIRADEX.bellatia.MobileClient.PersistentStorage.Enums;
+using PRIRADEX.bellatia.MobileClient.PersistentStorage.Models;
 using PRIRADEX.bellatia.MobileClient.Tests.Harness;
 using Xunit;
 
@@ -132,6 +137,24 @@ namespace PRIRADEX.bellatia.MobileClient.Tests
             {
                 Assert.True(DateTime.UtcNow < end, "the web service did not show " + text);
             }
+        }
+    }
+
+    /// <summary>Parsing the categorization hierarchy, on a database of its own.</summary>
+    [Collection("DatabaseFactory")]
+    public class CategorizationHierarchyParsingTests
+    {
+        [Fact]
+        public async Task AHierarchyThatCannotBeParsedKeepsTheSubscriptions()
+        {
+            var database = new Database(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db3"));
+            DatabaseFactory.CurrentDatabase = () => database;
+            await database.InitializeCache();
+            var registrationId = Guid.NewGuid();
+            await database.Categorizations.CategorySubscriptions.AddOrUpdateAsync("network", new CategorySubscription("network", registrationId, false, CategorySubscriptionSource.Manual));
+
+            await Assert.ThrowsAnyAsync<Exception>(() => CategorizationHierarchyManager.Parse(registrationId, "{\"Categories\": ["));
+            Assert.True(database.Categorizations.CategorySubscriptions.ContainsKey("network"));
         }
     }
 }

@@ -33,15 +33,24 @@ namespace PRIRADEX.bellatia.MobileClient.Categories
       Dictionary<string, CategorySubscription> subscribedCategories =
         DatabaseFactory.CurrentDatabase().Categorizations.CategorySubscriptions.ToDictionary(item => item.Key, item => item.Value);
       // From here on, a subscription for a category missing from the new data is dropped; if
-      // parsing throws after this line, the registration's subscriptions stay removed.
+      // parsing throws after this line, the snapshot is written back before rethrowing.
       await DatabaseFactory.CurrentDatabase().Categorizations.RemoveCategorySubscriptionsByRegistrationId(registrationId);
-      JObject categorizationHierarchyJson = JObject.Parse(categorizationHierarchyJsonString);
-      JArray rootCategoriesJson = categorizationHierarchyJson.GetValue<JArray>("Categories");
-      JArray rootCategoryGroupsJson = categorizationHierarchyJson.GetValue<JArray>("CategoryGroups");
-      // Groups are parsed before root categories, so in the returned list all root groups come
-      // first, then root categories.
-      categorizations.AddRange(await ParseCategoryGroups(registrationId, string.Empty, rootCategoryGroupsJson, subscribedCategories));
-      categorizations.AddRange(await ParseCategories(registrationId, string.Empty, rootCategoriesJson, subscribedCategories));
+      try
+      {
+        JObject categorizationHierarchyJson = JObject.Parse(categorizationHierarchyJsonString);
+        JArray rootCategoriesJson = categorizationHierarchyJson.GetValue<JArray>("Categories");
+        JArray rootCategoryGroupsJson = categorizationHierarchyJson.GetValue<JArray>("CategoryGroups");
+        // Groups are parsed before root categories, so in the returned list all root groups come
+        // first, then root categories.
+        categorizations.AddRange(await ParseCategoryGroups(registrationId, string.Empty, rootCategoryGroupsJson, subscribedCategories));
+        categorizations.AddRange(await ParseCategories(registrationId, string.Empty, rootCategoriesJson, subscribedCategories));
+      }
+      catch
+      {
+        foreach (KeyValuePair<string, CategorySubscription> item in subscribedCategories)
+          await DatabaseFactory.CurrentDatabase().Categorizations.CategorySubscriptions.AddOrUpdateAsync(item.Key, item.Value);
+        throw;
+      }
       return categorizations;
     }
 
