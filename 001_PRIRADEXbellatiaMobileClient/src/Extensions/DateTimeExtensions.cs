@@ -35,15 +35,16 @@ namespace PRIRADEX.bellatia.MobileClient.Extensions
                 }
 
             // Today, yesterday and tomorrow show a word plus the short time; other days use the
-            // general date and short time. The day is compared before local-time conversion, but
-            // the time shown is converted.
-            if (dateTime.Date == DateTime.Today.Date)
+            // general date and short time. The day is compared after local-time conversion, as
+            // is the time shown.
+            var localDate = dateTime.ToLocalTime().Date;
+            if (localDate == DateTime.Today.Date)
                 return Resources.DateTime_Today + " " + GetLocalString(dateTime, "t", cultureInfo);
 
-            if (dateTime.Date == DateTime.Today.AddDays(-1).Date)
+            if (localDate == DateTime.Today.AddDays(-1).Date)
                 return Resources.DateTime_Yesterday + " " + GetLocalString(dateTime, "t", cultureInfo);
 
-            if (dateTime.Date == DateTime.Today.AddDays(1).Date)
+            if (localDate == DateTime.Today.AddDays(1).Date)
                 return Resources.DateTime_Tomorrow + " " + GetLocalString(dateTime, "t", cultureInfo);
 
             return GetLocalString(dateTime, "g", cultureInfo);
