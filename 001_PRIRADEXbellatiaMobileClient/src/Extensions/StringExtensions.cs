@@ -48,7 +48,21 @@ namespace PRIRADEX.bellatia.MobileClient.Extensions
             };
 
         private static readonly Func<string, string, string> LinkToHtmlTagReplacement = (link, text) =>
-            $"<a href=\"{link}\">{text}</a>";
+            IsAllowedLinkScheme(link) ? $"<a href=\"{link}\">{text}</a>" : text;
+
+        private static bool IsAllowedLinkScheme(string link)
+        {
+            var decoded = System.Web.HttpUtility.HtmlDecode(link);
+            var colonIndex = decoded.IndexOf(':');
+            if (colonIndex < 0)
+            {
+                return true;
+            }
+
+            var scheme = new string(decoded.Substring(0, colonIndex)
+                .Where(ch => !char.IsWhiteSpace(ch) && !char.IsControl(ch)).ToArray()).ToLowerInvariant();
+            return scheme != "javascript" && scheme != "vbscript" && scheme != "data";
+        }
 
         private static readonly Func<string, string, string> LinkToPlainTextReplacement = (link, text) => text;
 
@@ -140,6 +154,19 @@ namespace PRIRADEX.bellatia.MobileClient.Extensions
 
             for (var i = 0; i < textLength; i++)
             {
+                // A gathered '&' that meets a character which cannot be part of an entity is
+                // restored as plain characters.
+                if (unicodeTemplateBuilder.Length > 0 &&
+                    (ignoreMarkdownPositions[i] || !(char.IsLetterOrDigit(text[i]) || text[i] == '#' || text[i] == ';')))
+                {
+                    for (var j = 1; j <= unicodeTemplateBuilder.Length; j++)
+                    {
+                        formatTemplates[i - j] = "{0}";
+                    }
+
+                    unicodeTemplateBuilder.Clear();
+                }
+
                 if (ignoreMarkdownPositions[i])
                 {
                     formatTemplates[i] = "{0}";
