@@ -32,11 +32,12 @@ namespace PRIRADEX.bellatia.MobileClient.Models
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 
             // Are there some dependencies for this property?
-            if (!DependencyMap.ContainsKey(propertyName))
+            string key = DependencyKey(propertyName);
+            if (!DependencyMap.ContainsKey(key))
                 return;
 
             // Raise dependencies as well
-            foreach (string property in DependencyMap[propertyName].Keys.ToList())
+            foreach (string property in DependencyMap[key].Keys.ToList())
                 NotifyPropertyChanged(property);
         }
 
@@ -63,7 +64,7 @@ namespace PRIRADEX.bellatia.MobileClient.Models
                 // Registered at once: a change raised before a deferred registration ran would
                 // not reach its dependents (a load finished early left the loading indicator on).
                 {
-                    foreach (string dependentProperty in attributes.Where(dependsAttr => dependsAttr != null).Select(dependsAttr => dependsAttr.Dependence))
+                    foreach (string dependentProperty in attributes.Where(dependsAttr => dependsAttr != null).Select(dependsAttr => DependencyKey(dependsAttr.Dependence)))
                     {
                         if (!DependencyMap.ContainsKey(dependentProperty))
                         {
@@ -88,7 +89,7 @@ namespace PRIRADEX.bellatia.MobileClient.Models
         /// <summary>
         /// Dictionary of all properties and their dependency.
         /// <para>
-        /// Key: Name of a property that is dependent on another property.
+        /// Key: Type-qualified name of a property that is dependent on another property.
         /// </para>
         /// <para>
         /// Value: Another dictionary containing all properties that have to be updated when the property,
@@ -96,5 +97,10 @@ namespace PRIRADEX.bellatia.MobileClient.Models
         /// </para>
         /// </summary>
         protected static ConcurrentDictionary<string, ConcurrentDictionary<string, string>> DependencyMap { get; } = new ConcurrentDictionary<string, ConcurrentDictionary<string, string>>();
+
+        private string DependencyKey(string propertyName)
+        {
+            return GetType().FullName + "." + propertyName;
+        }
     }
 }
