@@ -49,6 +49,16 @@ namespace PRIRADEX.bellatia.MobileClient.Tests
             phone.Do("wait New information available");
             Assert.Empty(phone.Do("notifications"));
 
+            // A resolve message that is taken back takes its reminder with it.
+            var resolved = "<resolveMessage displayDuration=\"120\"><startTime type=\"Utc\">now+1d</startTime><message><localization langid=\"default\">Done.</localization></message></resolveMessage>";
+            File.WriteAllText(NorthFile(phone), File.ReadAllText(NorthFile(phone)).Replace("Database upgrade.</localization></message>", "Database upgrade.</localization></message>" + resolved));
+            // The served "now+8s" start of the first remark is due again, so it is reminded of again.
+            phone.Do("tap Refresh");
+            var resolvedReminder = Until(phone, "alarms", lines => lines.Count == 3).Last();
+            File.WriteAllText(NorthFile(phone), File.ReadAllText(NorthFile(phone)).Replace(resolved, ""));
+            phone.Do("tap Refresh");
+            Assert.DoesNotContain(resolvedReminder, Until(phone, "alarms", lines => lines.Count == 2));
+
             // Remarks gone from the file lose their reminders.
             File.WriteAllText(NorthFile(phone), Regex.Replace(File.ReadAllText(NorthFile(phone)), "<remark id=\"[78]{8}-.*?</remark>", ""));
             phone.Do("tap Refresh");

@@ -128,12 +128,16 @@ namespace PRIRADEX.bellatia.MobileClient.Notifications
 
             Task.Run(async () =>
             {
-                await Task.Delay(1000);
-                await ManageScheduledNotifications(DatabaseFactory.CurrentDatabase().Remarks.Items.Values.ToList());
-                // The flag is cleared only after the run completes. If
-                // ManageScheduledNotifications throws, the flag stays set and later bundled calls
-                // are skipped.
-                _isManageScheduledNotificationPending = false; 
+                try
+                {
+                    await Task.Delay(1000);
+                    await ManageScheduledNotifications(DatabaseFactory.CurrentDatabase().Remarks.Items.Values.ToList());
+                }
+                finally
+                {
+                    // The flag is cleared once the run ends, whether it completed or threw.
+                    _isManageScheduledNotificationPending = false;
+                }
             });
         }
 
@@ -174,11 +178,20 @@ namespace PRIRADEX.bellatia.MobileClient.Notifications
                         await AddScheduledNotification(remark, remark.EndTime.UtcValue, Properties.Resources.NotificationMessage_RemarkResolved, NotificationRemarkStatusType.ResolveMessageStart);
                         remarksWithNotification.Add(remark.RemarkId);
                     }
+                    else
+                    {
+                        var staleResolvedNotifications = DatabaseFactory.CurrentDatabase().Notifications.ScheduledNotifications.Where(notification => notification.Value.RemarkId == remark.RemarkId && notification.Value.RemarkStatusType == NotificationRemarkStatusType.ResolveMessageStart).ToList();
+
+                        foreach (var staleResolvedNotification in staleResolvedNotifications)
+                        {
+                            await RemoveScheduledNotification(staleResolvedNotification.Value.Id);
+                        }
+                    }
                 }
 
                 // Reminders for remarks that are no longer present, or that now have no future
-                // event, are removed. A remark that got only one reminder in this pass keeps any
-                // other stored reminder for it.
+                // event, are removed. A remark that got only a resolved reminder in this pass keeps
+                // any stored start reminder for it.
                 await RemoveAllScheduledNotificationsExcept(remarksWithNotification.ToList());
             });
         }
