@@ -317,7 +317,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage.Models
                                     confirmation.Value.Type = ConfirmationType.Read;
                                     confirmation.Value.AffectedTimestamp = confirmation.Value.AffectedTimestamp ?? DateTime.UtcNow;
                                     confirmation.Value.DisplayedTimestamp = confirmation.Value.DisplayedTimestamp ?? DateTime.UtcNow;
-                                    confirmation.Value.ReadTimestamp = remark.ViewedAt;
+                                    confirmation.Value.ReadTimestamp = remark.StatusUpdate.ViewedAt;
                                     // The explicit continue statements in this branch match the
                                     // nested if/else used in the Remark and Resolve branches; the
                                     // loop would reach its next iteration anyway.
@@ -377,7 +377,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage.Models
                                 confirmation.Value.Type = ConfirmationType.Read;
                                 confirmation.Value.AffectedTimestamp = confirmation.Value.AffectedTimestamp ?? DateTime.UtcNow;
                                 confirmation.Value.DisplayedTimestamp = confirmation.Value.DisplayedTimestamp ?? DateTime.UtcNow;
-                                confirmation.Value.ReadTimestamp = remark.ViewedAt;
+                                confirmation.Value.ReadTimestamp = remark.ResolveMessage.ViewedAt;
                             }
                             else if (remark.RequiredConfirmation.HasFlag(ConfirmationType.Affected))
                             {
