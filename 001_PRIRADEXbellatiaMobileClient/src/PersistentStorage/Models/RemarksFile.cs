@@ -82,10 +82,19 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage.Models
             _version = version;
             _flags = flags;
 
-            // Each change starts an update save (isNew false) that nobody awaits. Two quick
-            // changes can start two overlapping writes, and an exception there never reaches the
-            // caller.
-            PropertyChanged += async (sender, args) => await SaveToDatabase(false);
+            // Each change starts an update save (isNew false) that nobody awaits. The database runs
+            // saves one at a time in call order; a failure is written to the debug output.
+            PropertyChanged += async (sender, args) =>
+            {
+                try
+                {
+                    await SaveToDatabase(false);
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Debug.WriteLine(ex);
+                }
+            };
         }
 
         public async Task SaveToDatabase(bool isNew)
