@@ -103,7 +103,7 @@ namespace PRIRADEX.bellatia.MobileClient.Registration
 
             // Push registration comes before category and remark loading; failures in this task
             // are not seen by the caller, and OnRegister fires before it finishes.
-            new Task(async () =>
+            new Task<Task>(async () =>
            {
                await PushNotificationsManager.Register(true);
 
