@@ -217,7 +217,7 @@ namespace PRIRADEX.bellatia.MobileClient.RemarkDetails
 
             // Tabs are added only once. Adding them again on a later appearance would duplicate
             // them.
-            if (_pagesSetUp)
+            if (_pagesSetUp || ViewModel == null)
             {
                 return;
             }
@@ -231,7 +231,7 @@ namespace PRIRADEX.bellatia.MobileClient.RemarkDetails
 
         protected override async void OnDisappearing()
         {
-            if (ViewModel.AvailableDisplayLanguages.Count() > 1)
+            if (ViewModel?.AvailableDisplayLanguages.Count() > 1)
             {
                 UserDialog.RemarkDisplayLanguageChanged -= UserDialogOnRemarkDisplayLanguageChanged;
             }
@@ -240,12 +240,12 @@ namespace PRIRADEX.bellatia.MobileClient.RemarkDetails
 
             // Notices opened from history are already stored, so they are not added again and no
             // confirmation is sent.
-            if (!_isCalledFromHistory)
+            if (!_isCalledFromHistory && _historyRemark != null)
             {
                 await RemarkHistoryManager.AddRemarkToHistory(_historyRemark);
 
                 // The send is not awaited, so closing the page does not wait on the network.
-                new Task(
+                new Task<Task>(
                     async () =>
                     {
                         await CountService.SendReadingConfirmation();
