@@ -68,7 +68,7 @@ namespace PRIRADEX.bellatia.MobileClient.Shell
 			{
 				DatabaseFactory.CurrentDatabase().Remarks.UpdateRemarksConfirmationStatus();
 
-				new Task(async () => { await CountService.SendReadingConfirmation(); }).StartAndForget();
+				new Task<Task>(async () => { await CountService.SendReadingConfirmation(); }).StartAndForget();
 			}
 		}
 
@@ -171,6 +171,9 @@ namespace PRIRADEX.bellatia.MobileClient.Shell
 			// unread messages, which come before the default route.
 			if (DatabaseFactory.CurrentDatabase().ApplicationSettings.Flags.HasFlag(ApplicationSettingsFlags.IsFirstStart))
 			{
+				if (_welcomePage != null)
+					return;
+
 				WelcomeRoot shell = new WelcomeRoot();
 
 				_welcomePage = shell.CurrentPage as Welcome.Welcome;
