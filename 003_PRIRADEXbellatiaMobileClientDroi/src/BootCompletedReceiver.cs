@@ -19,6 +19,7 @@ namespace PRIRADEX.bellatia.MobileClient.Droid
 	{
 		public override async void OnReceive(Context context, Intent intent)
 		{
+			PendingResult pendingResult = GoAsync();
 			await DatabaseFactory.CurrentDatabase().InitializeCache();
 
 			if (VersionHistory.IsOutdated())
@@ -37,6 +38,8 @@ namespace PRIRADEX.bellatia.MobileClient.Droid
 					NotificationHelper.ScheduleNotification(notification, typeof(AlarmReceiver));
 				}
 			}
+
+			pendingResult.Finish();
 		}
 	}
 }

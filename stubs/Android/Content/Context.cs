@@ -207,6 +207,16 @@ namespace Android.Content
     public abstract class BroadcastReceiver : Java.Lang.Object
     {
         public abstract void OnReceive(Context context, Intent intent);
+
+        /// <summary>Keeps the broadcast open after OnReceive returns, until Finish.</summary>
+        public PendingResult GoAsync() => new PendingResult();
+
+        public class PendingResult : Java.Lang.Object
+        {
+            public void Finish()
+            {
+            }
+        }
     }
 
     /// <summary>Declares a receiver in the manifest.</summary>
