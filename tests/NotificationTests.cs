@@ -90,6 +90,9 @@ namespace PRIRADEX.bellatia.MobileClient.Tests
             phone.Do("home");
             phone.Do("push message=\"Road A1 closed\" title=PRIRADEX-bellatia vibrate=true sound=false lightEnabled=true lightValue=FF0000");
             Until(phone, "notifications", lines => lines.Contains("notification: 1 PRIRADEX-bellatia | Road A1 closed"));
+            // A message without light settings is still shown.
+            phone.Do("push message=\"Road B2 closed\" title=PRIRADEX-bellatia vibrate=false sound=false");
+            Until(phone, "notifications", lines => lines.Contains("notification: 1 PRIRADEX-bellatia | Road B2 closed"));
             phone.Do("resume");
             phone.Do("wait route: //remarks/unread");
         }

@@ -63,14 +63,14 @@ namespace PRIRADEX.bellatia.MobileClient.Droid
 				return;
 			}
 			
-			// The indexer throws if any of these keys is missing. Convert.ToBoolean gives false
+			// A missing key gives null. Convert.ToBoolean gives false
 			// for null, and throws for text other than "true" or "false" in any case.
-			string messageContent = notificationData["message"];
-			string title = notificationData["title"];
-			string vibration = notificationData["vibrate"];
-			string sound = notificationData["sound"];
-			string lightEnabled = notificationData["lightEnabled"];
-			string lightValueString = notificationData["lightValue"];
+			string messageContent = GetValue(notificationData, "message");
+			string title = GetValue(notificationData, "title");
+			string vibration = GetValue(notificationData, "vibrate");
+			string sound = GetValue(notificationData, "sound");
+			string lightEnabled = GetValue(notificationData, "lightEnabled");
+			string lightValueString = GetValue(notificationData, "lightValue");
 
 			bool vibrate = Convert.ToBoolean(vibration);
 			bool useSound = Convert.ToBoolean(sound);
@@ -95,6 +95,11 @@ namespace PRIRADEX.bellatia.MobileClient.Droid
 			// Settings are reloaded first, so OpenUnreadMessages is set on the current copy.
 			await DatabaseFactory.CurrentDatabase().LoadApplicationSettingsAsync(false);
 			DatabaseFactory.CurrentDatabase().ApplicationSettings.Flags |= ApplicationSettingsFlags.OpenUnreadMessages;
+		}
+
+		private static string GetValue(IDictionary<string, string> data, string key)
+		{
+			return data.TryGetValue(key, out string value) ? value : null;
 		}
 
 		private static async Task SendRegistrationToServer(string token)
