@@ -27,6 +27,7 @@ namespace PRIRADEX.bellatia.MobileClient.Droid
 
 			// The receiver can run while the app is not started, so the cache must be loaded
 			// before ScheduledNotifications and Settings are read below.
+			PendingResult pendingResult = GoAsync();
 			await DatabaseFactory.CurrentDatabase().InitializeCache();
 
 			if (VersionHistory.IsOutdated())
@@ -84,6 +85,8 @@ namespace PRIRADEX.bellatia.MobileClient.Droid
 														light,
 														lightValue);
 			}
+
+			pendingResult.Finish();
 		}
 	}
 }
