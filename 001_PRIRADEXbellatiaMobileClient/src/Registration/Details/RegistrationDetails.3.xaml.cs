@@ -14,12 +14,11 @@ namespace PRIRADEX.bellatia.MobileClient.Registration.Details {
     [QueryProperty(nameof(RegistrationIdString), "registrationId")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RegistrationDetails : ContentPage {
-        public ViewModel ViewModel { get; set; }
+        public ViewModel ViewModel { get => (ViewModel)GetValue(ViewModelProperty); set => SetValue(ViewModelProperty, value); }
 
         /// <summary>
         /// The bindable property is registered under the name "ViewModel" for this page type with a
-        /// two-way default, while the ViewModel member above is a plain auto-property rather than a
-        /// wrapper over GetValue and SetValue.
+        /// two-way default; the ViewModel member above wraps it through GetValue and SetValue.
         /// </summary>
         public static readonly BindableProperty ViewModelProperty =
         BindableProperty.Create("ViewModel", typeof(ViewModel), typeof(RegistrationDetails), null, BindingMode.TwoWay);
