@@ -418,11 +418,10 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage.Models
                 if (CurrentEndTime.UtcValue < DateTime.UtcNow)
                 {
                     var historyResolveMessageId = Guid.NewGuid();
-                    // The history start time takes the resolution message's end time and the
-                    // history end time takes its start time; the two are stored swapped.
-                    var startTime = new RemarkHistoryDateTime(Guid.NewGuid(), historyResolveMessageId, ResolveMessage.EndTime.SourceFragment, ResolveMessage.EndTime.UtcValue, ResolveMessage.EndTime.Localization, ResolveMessage.EndTime.IsVisible);
-                    var endTime = new RemarkHistoryDateTime(Guid.NewGuid(), historyResolveMessageId, ResolveMessage.StartTime.SourceFragment, ResolveMessage.StartTime.UtcValue, ResolveMessage.StartTime.Localization, ResolveMessage.StartTime.IsVisible);
-                    historyResolveMessage = new HistoryResolveMessage(historyResolveMessageId, historyId, ResolveMessage.ViewedAt, startTime, endTime);
+                    // The history constructor takes the end time before the start time.
+                    var endTime = new RemarkHistoryDateTime(Guid.NewGuid(), historyResolveMessageId, ResolveMessage.EndTime.SourceFragment, ResolveMessage.EndTime.UtcValue, ResolveMessage.EndTime.Localization, ResolveMessage.EndTime.IsVisible);
+                    var startTime = new RemarkHistoryDateTime(Guid.NewGuid(), historyResolveMessageId, ResolveMessage.StartTime.SourceFragment, ResolveMessage.StartTime.UtcValue, ResolveMessage.StartTime.Localization, ResolveMessage.StartTime.IsVisible);
+                    historyResolveMessage = new HistoryResolveMessage(historyResolveMessageId, historyId, ResolveMessage.ViewedAt, endTime, startTime);
                     foreach (var localization in ResolveMessage.Localizations)
                     {
                         var historyLocalization = new HistoryResolveMessageLocalization(Guid.NewGuid(), historyResolveMessage.Id, localization.Value.Culture, localization.Value.Message);
@@ -442,8 +441,8 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage.Models
             }
 
             var startTimeHistoryRemark = new RemarkHistoryDateTime(Guid.NewGuid(), historyId, StartTime.SourceFragment, StartTime.UtcValue, StartTime.Localization, StartTime.IsVisible);
-            var endTimHistoryeRemark = new RemarkHistoryDateTime(Guid.NewGuid(), historyId, EndTime.SourceFragment, EndTime.UtcValue, EndTime.Localization, EndTime.IsVisible);
-            var historyRemark = new HistoryRemark(historyId, RemarkId, RegistrationId, ViewedAt, LastUpdate, startTimeHistoryRemark, endTimHistoryeRemark, historyStatusUpdate, historyResolveMessage, unread);
+            var endTimeHistoryRemark = new RemarkHistoryDateTime(Guid.NewGuid(), historyId, EndTime.SourceFragment, EndTime.UtcValue, EndTime.Localization, EndTime.IsVisible);
+            var historyRemark = new HistoryRemark(historyId, RemarkId, RegistrationId, ViewedAt, LastUpdate, startTimeHistoryRemark, endTimeHistoryRemark, historyStatusUpdate, historyResolveMessage, unread);
             foreach (var localization in Localizations)
             {
                 var historyLocalization = new HistoryRemarkLocalization(Guid.NewGuid(), historyId, localization.Value.Culture, localization.Value.Reason, localization.Value.Message);
