@@ -124,10 +124,10 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage {
                             // the hand-written SQL follows any rename in the models. If a property
                             // or its attribute is missing, this throws inside the transaction and
                             // the catch below logs it.
-                            var confirmationRemarkIdKeyName = typeof(RemarkDatabaseModel).GetProperty("RemarkId")!.GetCustomAttribute<ColumnAttribute>()!.Name;
+                            var remarkIdKeyName = typeof(RemarkDatabaseModel).GetProperty("RemarkId")!.GetCustomAttribute<ColumnAttribute>()!.Name;
                             var confirmationIdKeyName = typeof(RemarkConfirmationDatabaseModel).GetProperty("Id")!.GetCustomAttribute<ColumnAttribute>()!.Name;
                             var confirmationRegistrationIdKeyName = typeof(RemarkConfirmationDatabaseModel).GetProperty("RegistrationId")!.GetCustomAttribute<ColumnAttribute>()!.Name;
-                            var confirmationRemarkIdKeyName2 = typeof(RemarkConfirmationDatabaseModel).GetProperty("RemarkId")!.GetCustomAttribute<ColumnAttribute>()!.Name;
+                            var confirmationRemarkIdKeyName = typeof(RemarkConfirmationDatabaseModel).GetProperty("RemarkId")!.GetCustomAttribute<ColumnAttribute>()!.Name;
                             var confirmationFragmentTypeKeyName = typeof(RemarkConfirmationDatabaseModel).GetProperty("FragmentType")!.GetCustomAttribute<ColumnAttribute>()!.Name;
                             var confirmationFragmentIdKeyName = typeof(RemarkConfirmationDatabaseModel).GetProperty("FragmentId")!.GetCustomAttribute<ColumnAttribute>()!.Name;
                             var confirmationStateKeyName = typeof(RemarkConfirmationDatabaseModel).GetProperty("State")!.GetCustomAttribute<ColumnAttribute>()!.Name;
@@ -138,7 +138,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage {
                                 // The legacy state is looked up in backup by the remark's id, one
                                 // query per remark. If no value is found, ExecuteScalar<int>
                                 // yields 0.
-                                var readingConfirmationState = connection.ExecuteScalar<int>("SELECT ReadingConfirmationState FROM backup WHERE " + confirmationRemarkIdKeyName + " = ?", remark.RemarkId);
+                                var readingConfirmationState = connection.ExecuteScalar<int>("SELECT ReadingConfirmationState FROM backup WHERE " + remarkIdKeyName + " = ?", remark.RemarkId);
                                 // Each migrated state becomes a Reading confirmation on the Title
                                 // fragment with a fresh Guid as its Id. FragmentId is written as
                                 // the literal '' rather than a parameter;
@@ -146,7 +146,7 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage {
                                 // and maps it to null.
                                 connection.Execute(String.Format(
                                     "INSERT INTO {0} ({1}, {2}, {3}, {4}, {5}, {6}, {7}) VALUES (?, ?, ?, ?, '', ?, ?)",
-                                    remarkConfirmationTableName, confirmationIdKeyName, confirmationRegistrationIdKeyName, confirmationRemarkIdKeyName2, confirmationFragmentTypeKeyName, confirmationFragmentIdKeyName, confirmationStateKeyName, confirmationTypeKeyName),
+                                    remarkConfirmationTableName, confirmationIdKeyName, confirmationRegistrationIdKeyName, confirmationRemarkIdKeyName, confirmationFragmentTypeKeyName, confirmationFragmentIdKeyName, confirmationStateKeyName, confirmationTypeKeyName),
                                     Guid.NewGuid(), remark.RegistrationId, remark.RemarkId, (int)RemarkFragmentType.Remark, readingConfirmationState, (int) MobileClient.Models.Remark.Enums.ConfirmationType.Read
                                 );
                             }
@@ -207,10 +207,10 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage {
                             // one.
                             var confirmations = connection.Table<RemarkConfirmationDatabaseModel>().ToArray();
                             var remarkConfirmationTableName = connection.GetMapping<RemarkConfirmationDatabaseModel>().TableName;
-                            var confirmationRemarkIdKeyName = typeof(RemarkHistoryDatabaseModel).GetProperty("RemarkId")!.GetCustomAttribute<ColumnAttribute>()!.Name;
+                            var historyRemarkIdKeyName = typeof(RemarkHistoryDatabaseModel).GetProperty("RemarkId")!.GetCustomAttribute<ColumnAttribute>()!.Name;
                             var confirmationIdKeyName = typeof(RemarkConfirmationDatabaseModel).GetProperty("Id")!.GetCustomAttribute<ColumnAttribute>()!.Name;
                             var confirmationRegistrationIdKeyName = typeof(RemarkConfirmationDatabaseModel).GetProperty("RegistrationId")!.GetCustomAttribute<ColumnAttribute>()!.Name;
-                            var confirmationRemarkIdKeyName2 = typeof(RemarkConfirmationDatabaseModel).GetProperty("RemarkId")!.GetCustomAttribute<ColumnAttribute>()!.Name;
+                            var confirmationRemarkIdKeyName = typeof(RemarkConfirmationDatabaseModel).GetProperty("RemarkId")!.GetCustomAttribute<ColumnAttribute>()!.Name;
                             var confirmationFragmentTypeKeyName = typeof(RemarkConfirmationDatabaseModel).GetProperty("FragmentType")!.GetCustomAttribute<ColumnAttribute>()!.Name;
                             var confirmationFragmentIdKeyName = typeof(RemarkConfirmationDatabaseModel).GetProperty("FragmentId")!.GetCustomAttribute<ColumnAttribute>()!.Name;
                             var confirmationStateKeyName = typeof(RemarkConfirmationDatabaseModel).GetProperty("State")!.GetCustomAttribute<ColumnAttribute>()!.Name;
@@ -222,10 +222,10 @@ namespace PRIRADEX.bellatia.MobileClient.PersistentStorage {
                                 if (confirmations.Any(confirmation => confirmation.RemarkId == remark.RemarkId))
                                     continue;
                                 
-                                var readingConfirmationState = connection.ExecuteScalar<int>("SELECT ReadingConfirmationState FROM backup WHERE " + confirmationRemarkIdKeyName + " = ?", remark.RemarkId);
+                                var readingConfirmationState = connection.ExecuteScalar<int>("SELECT ReadingConfirmationState FROM backup WHERE " + historyRemarkIdKeyName + " = ?", remark.RemarkId);
                                 connection.Execute(String.Format(
                                     "INSERT INTO {0} ({1}, {2}, {3}, {4}, {5}, {6}, {7}) VALUES (?, ?, ?, ?, '', ?, ?)",
-                                    remarkConfirmationTableName, confirmationIdKeyName, confirmationRegistrationIdKeyName, confirmationRemarkIdKeyName2, confirmationFragmentTypeKeyName, confirmationFragmentIdKeyName, confirmationStateKeyName, confirmationTypeKeyName),
+                                    remarkConfirmationTableName, confirmationIdKeyName, confirmationRegistrationIdKeyName, confirmationRemarkIdKeyName, confirmationFragmentTypeKeyName, confirmationFragmentIdKeyName, confirmationStateKeyName, confirmationTypeKeyName),
                                     Guid.NewGuid(), remark.RegistrationId, remark.RemarkId, (int)RemarkFragmentType.Remark, readingConfirmationState, (int) MobileClient.Models.Remark.Enums.ConfirmationType.Read
                                 );
                             }
