@@ -206,10 +206,10 @@ namespace PRIRADEX.bellatia.MobileClient.Extensions
             // A trailing '&' that is never closed by ';' is restored as plain characters.
             if (unicodeCount > 0)
             {
-                var iGlobalWrong = textLength - 1;
+                var lastIndex = textLength - 1;
                 for (var i = 0; i < unicodeCount; i++)
                 {
-                    formatTemplates[iGlobalWrong - i] = "{0}";
+                    formatTemplates[lastIndex - i] = "{0}";
                 }
 
                 unicodeTemplateBuilder.Clear();
