@@ -13,7 +13,7 @@ using Xunit;
 
 namespace PRIRADEX.bellatia.MobileClient.Tests
 {
-    /// <summary>Job 17: the categories page, subscriptions and the category state, on the device against the web service.</summary>
+    /// <summary>The categories page, subscriptions and the category state, on the device against the web service.</summary>
     public class CategoriesTests
     {
         private const string North = "5b1d0c7e-0000-4000-8000-000000000001";

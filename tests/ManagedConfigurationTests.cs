@@ -13,7 +13,7 @@ using Xunit;
 namespace PRIRADEX.bellatia.MobileClient.Tests
 {
     /// <summary>
-    /// Managed configuration (jobs 4 and 6): app restrictions handed to the device, applied at
+    /// Managed configuration: app restrictions handed to the device, applied at
     /// start and on the change broadcast, and the Intune sign-in of a managed registration.
     /// </summary>
     public class ManagedConfigurationTests

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace PRIRADEX.bellatia.MobileClient.Tests
 {
-    /// <summary>Reminders, push notifications, resume and offline (jobs 27, 28, 31, 32) on the device.</summary>
+    /// <summary>Reminders, push notifications, resume and offline on the device.</summary>
     public class NotificationTests
     {
         private const string North = "remarkgroups/5b1d0c7e-0000-4000-8000-000000000001/remarks.xml";

@@ -15,7 +15,7 @@ namespace PRIRADEX.bellatia.MobileClient.Tests
 {
     /// <summary>
     /// Upgrading from an older version: the preferences of an old install are migrated into the
-    /// database at start (Job 29), and remarks files are checked against the versions the app reads (Job 30).
+    /// database at start, and remarks files are checked against the versions the app reads.
     /// </summary>
     public class UpgradeTests
     {
