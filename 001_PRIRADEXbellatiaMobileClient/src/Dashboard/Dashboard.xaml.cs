@@ -11,6 +11,10 @@ namespace PRIRADEX.bellatia.MobileClient.Dashboard
     [XamlCompilation (XamlCompilationOptions.Compile)]
     public partial class Dashboard : ContentPage
     {
+        /// <summary>
+        /// Bindable backing store for a ViewModel property; the default is null, so the page must
+        /// tolerate having no view model until one is bound.
+        /// </summary>
         public static readonly BindableProperty ViewModelProperty =
             BindableProperty.Create("ViewModel", typeof(ViewModel), typeof(Dashboard),
                 default(ViewModel));

@@ -69,8 +69,8 @@ namespace PRIRADEX.bellatia.MobileClient.Welcome
 
       private void btnLetsStart_OnClicked(object sender, EventArgs e)
       {
-         // Clears DidFirstStartup rather than setting it; only the flag bit changes, and the other
-         // bits are left as they are.
+         // Clears IsFirstStart, so the next start skips this page; only the flag bit changes, and
+         // the other bits are left as they are.
          DatabaseFactory.CurrentDatabase().ApplicationSettings.Flags &= ~ApplicationSettingsFlags.IsFirstStart;
          RaiseOnStartRegistration();
       }
